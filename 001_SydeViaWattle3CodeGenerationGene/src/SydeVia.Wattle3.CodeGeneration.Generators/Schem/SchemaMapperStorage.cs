@@ -1,0 +1,50 @@
+using System;
+using System.Xml.Linq;
+using SydeVia.Wattle3.CodeGeneration.Common;
+using SydeVia.Wattle3.Primitives;
+
+namespace SydeVia.Wattle3.CodeGeneration.Generators.Schem
+{
+	/// <summary>
+	/// Класс Storage.
+	/// </summary>
+	public abstract class BaseSchemaMapperStorage
+		: ICloneable
+	{
+		/// <summary>
+		/// Загрузить данные.
+		/// </summary>
+		/// <param name="node"> Узел.</param>
+		/// <param name="storage"> Storage.</param>
+		public static BaseSchemaMapperStorage FromXml(XElement node, SchemaMapperStorage storage)
+		{
+			if (node == null) throw new ArgumentNullException(nameof(node));
+			if (storage == SchemaMapperStorage.SqlServer)
+				return SchemaMapperStorageSqlServer.FromXml(node);
+			if (storage == SchemaMapperStorage.PostgreSql)
+				return SchemaMapperStoragePostgreSql.FromXml(node);
+			throw new InvalidOperationException($"Хранилище '{storage}' не поддерживается.");
+		}
+
+		/// <summary>
+		/// Сохранить данные.
+		/// </summary>
+		/// <param name="node"> Узел.</param>
+		public abstract void ToXml(XElement node);
+		
+		/// <summary>
+		/// Скопировать объект.
+		/// </summary>
+		/// <returns> Копия объекта.</returns>
+		object ICloneable.Clone()
+		{
+			return DoClone();
+		}
+		
+		/// <summary>
+		/// Скопировать объект.
+		/// </summary>
+		/// <returns> Копия объекта.</returns>
+		protected abstract BaseSchemaMapperStorage DoClone();
+	}
+}
