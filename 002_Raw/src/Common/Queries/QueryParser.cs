@@ -352,7 +352,7 @@ namespace SydeVia.Wattle3.Common.Queries
 					token = GetToken();
 					ValidateExpectedToken(token, QueryLexer.Tokens.KeywordAnd);
 					QueryExpression expressionUpperBound = ParseExpressionTerminal();
-					return new QueryExpressionLogicalOperatorBetween(left, isNot: true, expressionLowerBound, expressionUpperBound);
+					return new QueryExpressionLogicalOperatorBetween(left, useNot: true, expressionLowerBound, expressionUpperBound);
 				}
 				if (token.Token == QueryLexer.Tokens.KeywordIn)
 				{
@@ -373,7 +373,7 @@ namespace SydeVia.Wattle3.Common.Queries
 							ThrowsHelper.ThrowInvalidOperationException($"Строка '{token.Line + 1}', Колонка (начало) '{token.StartIndex + 1}', Колонка (конец) '{token.EndIndex + 1}': Неожиданный элемент '{token.Text}' ({token.Token}).");
 						}
 					}
-					return new QueryExpressionLogicalOperatorIn(left, isNot: true, expressionParams);
+					return new QueryExpressionLogicalOperatorIn(left, useNot: true, expressionParams);
 				}
 				if (token.Token == QueryLexer.Tokens.KeywordLike)
 				{
@@ -383,9 +383,9 @@ namespace SydeVia.Wattle3.Common.Queries
 					{
 						GetToken();
 						QueryExpression expressionEscape2 = ParseExpressionTerminal();
-						return new QueryExpressionLogicalOperatorLike(left, isNot: true, expressionPattern, expressionEscape2);
+						return new QueryExpressionLogicalOperatorLike(left, useNot: true, expressionPattern, expressionEscape2);
 					}
-					return new QueryExpressionLogicalOperatorLike(left, isNot: true, expressionPattern, null);
+					return new QueryExpressionLogicalOperatorLike(left, useNot: true, expressionPattern, null);
 				}
 				ThrowsHelper.ThrowInvalidOperationException($"Строка '{token.Line + 1}', Колонка (начало) '{token.StartIndex + 1}', Колонка (конец) '{token.EndIndex + 1}': Неожиданный элемент '{token.Text}' ({token.Token}).");
 			}
@@ -409,7 +409,7 @@ namespace SydeVia.Wattle3.Common.Queries
 						ThrowsHelper.ThrowInvalidOperationException($"Строка '{token.Line + 1}', Колонка (начало) '{token.StartIndex + 1}', Колонка (конец) '{token.EndIndex + 1}': Неожиданный элемент '{token.Text}' ({token.Token}).");
 					}
 				}
-				return new QueryExpressionLogicalOperatorIn(left, isNot: false, expressionParams);
+				return new QueryExpressionLogicalOperatorIn(left, useNot: false, expressionParams);
 			}
 			if (token.Token == QueryLexer.Tokens.KeywordBetween)
 			{
@@ -418,7 +418,7 @@ namespace SydeVia.Wattle3.Common.Queries
 				token = GetToken();
 				ValidateExpectedToken(token, QueryLexer.Tokens.KeywordAnd);
 				QueryExpression expressionUpperBound2 = ParseExpressionTerminal();
-				return new QueryExpressionLogicalOperatorBetween(left, isNot: false, expressionLowerBound2, expressionUpperBound2);
+				return new QueryExpressionLogicalOperatorBetween(left, useNot: false, expressionLowerBound2, expressionUpperBound2);
 			}
 			if (token.Token == QueryLexer.Tokens.KeywordLike)
 			{
@@ -429,9 +429,9 @@ namespace SydeVia.Wattle3.Common.Queries
 				{
 					GetToken();
 					QueryExpression expressionEscape = ParseExpressionTerminal();
-					return new QueryExpressionLogicalOperatorLike(left, isNot: false, expressionPattern2, expressionEscape);
+					return new QueryExpressionLogicalOperatorLike(left, useNot: false, expressionPattern2, expressionEscape);
 				}
-				return new QueryExpressionLogicalOperatorLike(left, isNot: false, expressionPattern2, null);
+				return new QueryExpressionLogicalOperatorLike(left, useNot: false, expressionPattern2, null);
 			}
 			return left;
 		}

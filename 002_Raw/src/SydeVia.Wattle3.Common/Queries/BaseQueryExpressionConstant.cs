@@ -123,6 +123,11 @@ namespace SydeVia.Wattle3.Common.Queries
 						str += "\\\"";
 						continue;
 					}
+					if (c == '\\')
+					{
+						str += "\\\\";
+						continue;
+					}
 					if (c == '\t')
 					{
 						str += "\\t";

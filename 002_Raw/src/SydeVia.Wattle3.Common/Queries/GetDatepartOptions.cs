@@ -1,0 +1,63 @@
+namespace SydeVia.Wattle3.Common.Queries
+{
+    /// <summary>
+    /// Части даты для DATEPART.
+    /// </summary>
+    public enum GetDatepartOptions
+    {
+        /// <summary>
+        /// Год.
+        /// </summary>
+        Year,
+
+        /// <summary>
+        /// Квартал.
+        /// </summary>
+        Quarter,
+
+        /// <summary>
+        /// Месяц.
+        /// </summary>
+        Month,
+
+        /// <summary>
+        /// День года.
+        /// </summary>
+        Dayofyear,
+
+        /// <summary>
+        /// День.
+        /// </summary>
+        Day,
+
+        /// <summary>
+        /// Неделя.
+        /// </summary>
+        Week,
+
+        /// <summary>
+        /// Час.
+        /// </summary>
+        Hour,
+
+        /// <summary>
+        /// Минута.
+        /// </summary>
+        Minute,
+
+        /// <summary>
+        /// Секунда.
+        /// </summary>
+        Second,
+
+        /// <summary>
+        /// Миллисекунда.
+        /// </summary>
+        Millisecond,
+
+        /// <summary>
+        /// День недели.
+        /// </summary>
+        Weekday,
+    }
+}
