@@ -146,7 +146,7 @@ namespace SydeVia.Wattle3.CodeGeneration.Generators.Mappers
                         m_text.AppendLine("                    schemaObjectFieldQuey.Description = " + CodeGeneratorHelpers.AsLiteral(schemaField.Description) + ";");
                         m_text.AppendLine("                    schemaObjectFieldQuey.Id = new Guid(\"" + schemaField.Query.Id + "\");");
                         m_text.AppendLine("                    schemaObjectFieldQuey.Order = " + CodeGeneratorHelpers.AsLiteral(schemaField.Query.Order) + ";");
-                        m_text.AppendLine("                    schemaObjectFieldQuey.Where = " + CodeGeneratorHelpers.AsLiteral(schemaField.Query.Order) + ";");
+                        m_text.AppendLine("                    schemaObjectFieldQuey.Where = " + CodeGeneratorHelpers.AsLiteral(schemaField.Query.Where) + ";");
 
                         var schemaFieldStorage = (SchemaMapperFieldStorageSqlServer)schemaField.Storage;
                         // ReSharper disable once PossibleNullReferenceException
@@ -195,7 +195,7 @@ namespace SydeVia.Wattle3.CodeGeneration.Generators.Mappers
                         m_text.AppendLine("                    schemaObjectFieldQuey.Description = " + CodeGeneratorHelpers.AsLiteral(schemaMapper.Description) + ";");
                         m_text.AppendLine("                    schemaObjectFieldQuey.Id = new Guid(\"" + schemaMapper.IdentityField.Query.Id + "\");");
                         m_text.AppendLine("                    schemaObjectFieldQuey.Order = " + CodeGeneratorHelpers.AsLiteral(schemaMapper.IdentityField.Query.Order) + ";");
-                        m_text.AppendLine("                    schemaObjectFieldQuey.Where = " + CodeGeneratorHelpers.AsLiteral(schemaMapper.IdentityField.Query.Order) + ";");
+                        m_text.AppendLine("                    schemaObjectFieldQuey.Where = " + CodeGeneratorHelpers.AsLiteral(schemaMapper.IdentityField.Query.Where) + ";");
 
                         var schemaFieldStorage = (SchemaMapperIdentityFieldStorageSqlServer)schemaMapper.IdentityField.Storage;
                         var dbColumnName = CodeGeneratorHelpers.GetDbColumnName(SchemaMapperBuilder.BuildDbColumnName(schemaMapper.IdentityField.Name, schemaFieldStorage.Name));

@@ -100,9 +100,9 @@ namespace SydeVia.Wattle3.CodeGeneration.Generators.Mappers
 				Line($"partial void CatchExceptionOn{methodName}(IMappersSession session, Exception exception{methodParametersText});", false).
 				Line();
 
-			var isDeleteModeHide = (schemaMapper.DeleteMode == SchemaMapperDeleteMode.Hide)
+			var isDeleteModeHide = (schemaMapper.DeleteMode == SchemaMapperDeleteMode.AllowSoft)
 			||
-			(schemaMapper.DeleteMode == SchemaMapperDeleteMode.HideAndLock)
+			(schemaMapper.DeleteMode == SchemaMapperDeleteMode.Available)
 			;
 
 			mct.
@@ -211,9 +211,9 @@ namespace SydeVia.Wattle3.CodeGeneration.Generators.Mappers
 				methodParametersNamesText += $", {methodParameter.Name}";
 			}
 
-			var isDeleteModeHide = (schemaMapper.DeleteMode == SchemaMapperDeleteMode.Hide)
+			var isDeleteModeHide = (schemaMapper.DeleteMode == SchemaMapperDeleteMode.AllowSoft)
 			||
-			(schemaMapper.DeleteMode == SchemaMapperDeleteMode.HideAndLock)
+			(schemaMapper.DeleteMode == SchemaMapperDeleteMode.Available)
 			;
 
 			mct.

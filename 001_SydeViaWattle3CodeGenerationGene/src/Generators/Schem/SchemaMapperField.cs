@@ -51,7 +51,7 @@ namespace SydeVia.Wattle3.CodeGeneration.Generators.Schem
 			Name = schema.Name;
 			Type = schema.Type;
 			Description = schema.Description;
-			Storage = (BaseSchemaMapperFieldStorage) schema.Storage.Clone();
+			Storage = (BaseSchemaMapperFieldStorage) ((ICloneable)schema.Storage).Clone();
 			Query = schema.Query?.Clone();
 			UseHide = schema.UseHide;
 			UpdateKey = schema.UpdateKey;

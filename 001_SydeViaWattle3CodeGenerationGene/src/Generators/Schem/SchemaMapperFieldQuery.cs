@@ -16,7 +16,7 @@ namespace SydeVia.Wattle3.CodeGeneration.Generators.Schem
 			Order = schema.Order;
 			Where = schema.Where;
 			Id = schema.Id;
-			Storage = (BaseSchemaMapperFieldQueryStorage) schema.Storage?.Clone();
+			Storage = (BaseSchemaMapperFieldQueryStorage) ((ICloneable)schema.Storage)?.Clone();
 		}
 
 		public SchemaMapperFieldQuery()

@@ -12,7 +12,7 @@ namespace SydeVia.Wattle3.CodeGeneration.Generators.Schem
 
 		private SchemaMapperIdentityField(SchemaMapperIdentityField schema) : this()
 		{
-			Storage = (BaseSchemaMapperIdentityFieldStorage) schema.Storage.Clone();
+			Storage = (BaseSchemaMapperIdentityFieldStorage) ((ICloneable)schema.Storage).Clone();
 			Query = schema.Query.Clone();
 		}
 

@@ -109,8 +109,8 @@ namespace SydeVia.Wattle3.CodeGeneration.Generators.Mappers
         {
             if (pointIdentity != null)
             {
-                if ((schemaMapper.DeleteMode == SchemaMapperDeleteMode.BooleanSetTrue) ||
-                    (schemaMapper.DeleteMode == SchemaMapperDeleteMode.BooleanSetFalse))
+                if ((schemaMapper.DeleteMode == SchemaMapperDeleteMode.AllowSoft) ||
+                    (schemaMapper.DeleteMode == SchemaMapperDeleteMode.Available))
                 {
                     mct.Line("command.CommandText = @\"SELECT 1 FROM " + codeTextTableNameAsInnerText + " " +
                              "WHERE " +
@@ -137,8 +137,8 @@ namespace SydeVia.Wattle3.CodeGeneration.Generators.Mappers
             }
             else
             {
-                if ((schemaMapper.DeleteMode == SchemaMapperDeleteMode.BooleanSetTrue) ||
-                    (schemaMapper.DeleteMode == SchemaMapperDeleteMode.BooleanSetFalse))
+                if ((schemaMapper.DeleteMode == SchemaMapperDeleteMode.AllowSoft) ||
+                    (schemaMapper.DeleteMode == SchemaMapperDeleteMode.Available))
                 {
                     var methodParametersText = methodParameters
                                               .Aggregate("",
@@ -238,8 +238,8 @@ namespace SydeVia.Wattle3.CodeGeneration.Generators.Mappers
             mct.Line("partial void CatchExceptionOn" + methodName + "(IMappersSession session, Exception exception" + methodParametersText + ");");
             mct.Line();
 
-            mct.SummarySimple(methodDescription + ((schemaMapper.DeleteMode == SchemaMapperDeleteMode.BooleanSetTrue) ||
-                                                   (schemaMapper.DeleteMode == SchemaMapperDeleteMode.BooleanSetFalse)
+            mct.SummarySimple(methodDescription + ((schemaMapper.DeleteMode == SchemaMapperDeleteMode.AllowSoft) ||
+                                                   (schemaMapper.DeleteMode == SchemaMapperDeleteMode.Available)
                                                        ? (Environment.NewLine + "ВАЖНО : Проверка не учитывает скрытые записи.")
                                                        : ""));
             mct.Line("/// <param name=\"session\">Сессия БД.</param>");
@@ -248,8 +248,8 @@ namespace SydeVia.Wattle3.CodeGeneration.Generators.Mappers
                 mct.Line("/// <param name=\"" + methodParameter.methodParameterName + "\">" + methodParameter.methodParameterDescription + "</param>");
             }
 
-            if ((schemaMapper.DeleteMode == SchemaMapperDeleteMode.BooleanSetTrue) ||
-                (schemaMapper.DeleteMode == SchemaMapperDeleteMode.BooleanSetFalse))
+            if ((schemaMapper.DeleteMode == SchemaMapperDeleteMode.AllowSoft) ||
+                (schemaMapper.DeleteMode == SchemaMapperDeleteMode.Available))
             {
                 mct.Line("/// <returns>Возвращает <see langword=\"true\" /> если запись существует иначе возвращает <see langword=\"false\" /> если запись не существует или скрыта.</returns>");
             }
@@ -343,8 +343,8 @@ namespace SydeVia.Wattle3.CodeGeneration.Generators.Mappers
                 methodParametersNamesText += ", " + methodParameter.methodParameterName;
             }
 
-            mct.SummarySimple(methodDescription + ((schemaMapper.DeleteMode == SchemaMapperDeleteMode.BooleanSetTrue) ||
-                                                   (schemaMapper.DeleteMode == SchemaMapperDeleteMode.BooleanSetFalse)
+            mct.SummarySimple(methodDescription + ((schemaMapper.DeleteMode == SchemaMapperDeleteMode.AllowSoft) ||
+                                                   (schemaMapper.DeleteMode == SchemaMapperDeleteMode.Available)
                                                        ? (Environment.NewLine + "ВАЖНО : Проверка не учитывает скрытые записи.")
                                                        : ""));
             mct.Line("/// <param name=\"session\">Сессия БД.</param>");
@@ -353,8 +353,8 @@ namespace SydeVia.Wattle3.CodeGeneration.Generators.Mappers
                 mct.Line("/// <param name=\"" + methodParameter.methodParameterName + "\">" + methodParameter.methodParameterDescription + "</param>");
             }
             mct.Line("/// <param name=\"cancellationToken\">Токен отмены.</param>");
-            if ((schemaMapper.DeleteMode == SchemaMapperDeleteMode.BooleanSetTrue) ||
-                (schemaMapper.DeleteMode == SchemaMapperDeleteMode.BooleanSetFalse))
+            if ((schemaMapper.DeleteMode == SchemaMapperDeleteMode.AllowSoft) ||
+                (schemaMapper.DeleteMode == SchemaMapperDeleteMode.Available))
             {
                 mct.Line("/// <returns>Возвращает <see langword=\"true\" /> если запись существует иначе возвращает <see langword=\"false\" /> если запись не существует или скрыта.</returns>");
             }
@@ -539,8 +539,8 @@ namespace SydeVia.Wattle3.CodeGeneration.Generators.Mappers
                 methodParametersText += ", " + methodParameter.methodParameterType + " " + methodParameter.methodParameterName;
                 methodParametersNamesText += ", " + methodParameter.methodParameterName;
             }
-            var isHideDeleteMode = (schemaMapper.DeleteMode == SchemaMapperDeleteMode.BooleanSetTrue) ||
-                                   (schemaMapper.DeleteMode == SchemaMapperDeleteMode.BooleanSetFalse);
+            var isHideDeleteMode = (schemaMapper.DeleteMode == SchemaMapperDeleteMode.AllowSoft) ||
+                                   (schemaMapper.DeleteMode == SchemaMapperDeleteMode.Available);
             mct.SummarySimple(methodDescription + (isHideDeleteMode ? (Environment.NewLine + "ВАЖНО : Получение не учитывает скрытые записи.") : ""));
             mct.Line("/// <param name=\"session\">Сессия БД.</param>");
             foreach (var methodParameter in methodParameters)

@@ -82,82 +82,82 @@ namespace SydeVia.Wattle3.CodeGeneration.Generators.Mappers
             foreach (var schemaMapper in schemaMappers.Mappers)
             {
                 c
-                    .Line(@"/// <summary>", indentCurrent: false)
-                    .Line(@"/// Объект тестовой среды.", indentCurrent: false)
-                    .Line(CodeGeneratorHelpers.GetDocCommentBody(indent: "", text: schemaMapper.Description), indentCurrent: false)
-                    .Line(@"/// </summary>", indentCurrent: false)
-                    .Line(@"// ReSharper disable once InconsistentNaming", indentCurrent: false)
-                    .Line(@"protected " + CodeGeneratorHelpers.GetMapperActualDtoTypeName(schemaMapper.Name) + " " + CodeGeneratorHelpers.AsPrivateFieldName(CodeGeneratorHelpers.GetMapperActualDtoTypeName(schemaMapper.Name)) + ";", indentCurrent: false)
+                    .Line(@"/// <summary>", noParseLines: false)
+                    .Line(@"/// Объект тестовой среды.", noParseLines: false)
+                    .Line(CodeGeneratorHelpers.GetDocCommentBody(prefix: "", text: schemaMapper.Description), noParseLines: false)
+                    .Line(@"/// </summary>", noParseLines: false)
+                    .Line(@"// ReSharper disable once InconsistentNaming", noParseLines: false)
+                    .Line(@"protected " + CodeGeneratorHelpers.GetMapperActualDtoTypeName(schemaMapper.Name) + " " + CodeGeneratorHelpers.AsPrivateFieldName(CodeGeneratorHelpers.GetMapperActualDtoTypeName(schemaMapper.Name)) + ";", noParseLines: false)
                     .Line()
-                    .Line(@"/// <summary>", indentCurrent: false)
-                    .Line(@"/// Признак процесса создания объекта тестовой среды.", indentCurrent: false)
-                    .Line(CodeGeneratorHelpers.GetDocCommentBody(indent: "", text: schemaMapper.Description), indentCurrent: false)
-                    .Line(@"/// </summary>", indentCurrent: false)
-                    .Line(@"// ReSharper disable once InconsistentNaming", indentCurrent: false)
-                    .Line(@"protected bool m_init" + CodeGeneratorHelpers.GetMapperActualDtoTypeName(schemaMapper.Name) + ";", indentCurrent: false)
+                    .Line(@"/// <summary>", noParseLines: false)
+                    .Line(@"/// Признак процесса создания объекта тестовой среды.", noParseLines: false)
+                    .Line(CodeGeneratorHelpers.GetDocCommentBody(prefix: "", text: schemaMapper.Description), noParseLines: false)
+                    .Line(@"/// </summary>", noParseLines: false)
+                    .Line(@"// ReSharper disable once InconsistentNaming", noParseLines: false)
+                    .Line(@"protected bool m_init" + CodeGeneratorHelpers.GetMapperActualDtoTypeName(schemaMapper.Name) + ";", noParseLines: false)
                     .Line();
             }
 
             c
-                .Line(@"public AutoTestsMappersContext(IMappers mappers) : base(mappers)", indentCurrent: false)
+                .Line(@"public AutoTestsMappersContext(IMappers mappers) : base(mappers)", noParseLines: false)
                 .BeginScope()
-                    .Line(@"/* NONE */", indentCurrent: false)
+                    .Line(@"/* NONE */", noParseLines: false)
                 .EndScope(1)
                 .Line();
 
             foreach (var schemaMapper in schemaMappers.Mappers)
             {
                 c
-                    .Line(@"/// <summary>", indentCurrent: false)
-                    .Line(@"/// Cтратегия обработки параметров создания объекта тестовой среды.", indentCurrent: false)
-                    .Line(CodeGeneratorHelpers.GetDocCommentBody(indent: "", text: schemaMapper.Description), indentCurrent: false)
-                    .Line(@"/// </summary>", indentCurrent: false)
-                    .Line(@"// ReSharper disable once PartialMethodWithSinglePart", indentCurrent: false)
-                    .Line(@"static partial void DoGetRandomNew" + CodeGeneratorHelpers.GetMapperNewDtoTypeName(schemaMapper.Name) + "(" + CodeGeneratorHelpers.GetMapperNewDtoTypeName(schemaMapper.Name) + " dto, AutoTestsMappersContext context);", indentCurrent: false)
+                    .Line(@"/// <summary>", noParseLines: false)
+                    .Line(@"/// Cтратегия обработки параметров создания объекта тестовой среды.", noParseLines: false)
+                    .Line(CodeGeneratorHelpers.GetDocCommentBody(prefix: "", text: schemaMapper.Description), noParseLines: false)
+                    .Line(@"/// </summary>", noParseLines: false)
+                    .Line(@"// ReSharper disable once PartialMethodWithSinglePart", noParseLines: false)
+                    .Line(@"static partial void DoGetRandomNew" + CodeGeneratorHelpers.GetMapperNewDtoTypeName(schemaMapper.Name) + "(" + CodeGeneratorHelpers.GetMapperNewDtoTypeName(schemaMapper.Name) + " dto, AutoTestsMappersContext context);", noParseLines: false)
                     .Line()
-                    .Line(@"/// <summary>", indentCurrent: false)
-                    .Line(@"/// Получение/Установка объекта тестовой среды.", indentCurrent: false)
-                    .Line(CodeGeneratorHelpers.GetDocCommentBody(indent: "", text: schemaMapper.Description), indentCurrent: false)
-                    .Line(@"/// </summary>", indentCurrent: false)
-                    .Line(@"// ReSharper disable once UnusedMember.Global", indentCurrent: false)
-                    .Line(@"public virtual " + CodeGeneratorHelpers.GetMapperActualDtoTypeName(schemaMapper.Name) + " " + CodeGeneratorHelpers.AsPublicFieldName(CodeGeneratorHelpers.GetMapperActualDtoTypeName(schemaMapper.Name)), indentCurrent: false)
+                    .Line(@"/// <summary>", noParseLines: false)
+                    .Line(@"/// Получение/Установка объекта тестовой среды.", noParseLines: false)
+                    .Line(CodeGeneratorHelpers.GetDocCommentBody(prefix: "", text: schemaMapper.Description), noParseLines: false)
+                    .Line(@"/// </summary>", noParseLines: false)
+                    .Line(@"// ReSharper disable once UnusedMember.Global", noParseLines: false)
+                    .Line(@"public virtual " + CodeGeneratorHelpers.GetMapperActualDtoTypeName(schemaMapper.Name) + " " + CodeGeneratorHelpers.AsPublicFieldName(CodeGeneratorHelpers.GetMapperActualDtoTypeName(schemaMapper.Name)), noParseLines: false)
                     .BeginScope()
-                        .Line(@"get", indentCurrent: false)
+                        .Line(@"get", noParseLines: false)
                         .BeginScope()
-                            .Line(@"lock (m_lockObject)", indentCurrent: false)
+                            .Line(@"lock (m_lockObject)", noParseLines: false)
                             .BeginScope()
-                                .Line(@"if (m_init" + CodeGeneratorHelpers.GetMapperActualDtoTypeName(schemaMapper.Name) + @")", indentCurrent: false)
+                                .Line(@"if (m_init" + CodeGeneratorHelpers.GetMapperActualDtoTypeName(schemaMapper.Name) + @")", noParseLines: false)
                                 .BeginScope()
-                                    .Line(@"throw new InvalidOperationException(""Рекуcия для '" + CodeGeneratorHelpers.GetMapperActualDtoTypeName(schemaMapper.Name) + @"'."");", indentCurrent: false)
+                                    .Line(@"throw new InvalidOperationException(""Рекуcия для '" + CodeGeneratorHelpers.GetMapperActualDtoTypeName(schemaMapper.Name) + @"'."");", noParseLines: false)
                                 .EndScope(1)
                                 .Line()
-                                .Line(@"m_init" + CodeGeneratorHelpers.GetMapperActualDtoTypeName(schemaMapper.Name) + " = true;", indentCurrent: false)
-                                .Line(@"try", indentCurrent: false)
+                                .Line(@"m_init" + CodeGeneratorHelpers.GetMapperActualDtoTypeName(schemaMapper.Name) + " = true;", noParseLines: false)
+                                .Line(@"try", noParseLines: false)
                                 .BeginScope()
-                                    .Line(@"if (" + CodeGeneratorHelpers.AsPrivateFieldName(CodeGeneratorHelpers.GetMapperActualDtoTypeName(schemaMapper.Name)) + @" == null)", indentCurrent: false)
+                                    .Line(@"if (" + CodeGeneratorHelpers.AsPrivateFieldName(CodeGeneratorHelpers.GetMapperActualDtoTypeName(schemaMapper.Name)) + @" == null)", noParseLines: false)
                                     .BeginScope()
-                                        .Line(@"var dtoNew = " + CodeGeneratorHelpers.GetMapperTestTypeName(schemaMapper.Name) + ".GetRandomNew(this);", indentCurrent: false)
-                                        .Line(@"DoGetRandomNew" + CodeGeneratorHelpers.GetMapperNewDtoTypeName(schemaMapper.Name) + @"(dtoNew, this);", indentCurrent: false)
-                                        .Line(@"// ReSharper disable once ConvertToUsingDeclaration", indentCurrent: false)
-                                        .Line(@"using (var session = Mappers.OpenSession())", indentCurrent: false)
+                                        .Line(@"var dtoNew = " + CodeGeneratorHelpers.GetMapperTestTypeName(schemaMapper.Name) + ".GetRandomNew(this);", noParseLines: false)
+                                        .Line(@"DoGetRandomNew" + CodeGeneratorHelpers.GetMapperNewDtoTypeName(schemaMapper.Name) + @"(dtoNew, this);", noParseLines: false)
+                                        .Line(@"// ReSharper disable once ConvertToUsingDeclaration", noParseLines: false)
+                                        .Line(@"using (var session = Mappers.OpenSession())", noParseLines: false)
                                         .BeginScope()
-                                            .Line("var mapper = Mappers.GetMapper<" + CodeGeneratorHelpers.GetMapperIntefaceTypeName(schemaMapper.Name) + ">();", indentCurrent: false)
-                                            .Line(CodeGeneratorHelpers.AsPrivateFieldName(CodeGeneratorHelpers.GetMapperActualDtoTypeName(schemaMapper.Name)) + " = mapper.New(session, dtoNew);", indentCurrent: false)
-                                            .Line(@"", indentCurrent: false)
-                                            .Line(@"session.Commit();", indentCurrent: false)
+                                            .Line("var mapper = Mappers.GetMapper<" + CodeGeneratorHelpers.GetMapperIntefaceTypeName(schemaMapper.Name) + ">();", noParseLines: false)
+                                            .Line(CodeGeneratorHelpers.AsPrivateFieldName(CodeGeneratorHelpers.GetMapperActualDtoTypeName(schemaMapper.Name)) + " = mapper.New(session, dtoNew);", noParseLines: false)
+                                            .Line(@"", noParseLines: false)
+                                            .Line(@"session.Commit();", noParseLines: false)
                                         .EndScope(2)
                                         .Line()
-                                        .Line("return (" + CodeGeneratorHelpers.AsPrivateFieldName(CodeGeneratorHelpers.GetMapperActualDtoTypeName(schemaMapper.Name)) + ");", indentCurrent: false)
+                                        .Line("return (" + CodeGeneratorHelpers.AsPrivateFieldName(CodeGeneratorHelpers.GetMapperActualDtoTypeName(schemaMapper.Name)) + ");", noParseLines: false)
                                     .EndScope(1)
-                                .Line(@"finally", indentCurrent: false)
+                                .Line(@"finally", noParseLines: false)
                                 .BeginScope()
-                                    .Line(@"m_init" + CodeGeneratorHelpers.GetMapperActualDtoTypeName(schemaMapper.Name) + @" = false;", indentCurrent: false)
+                                    .Line(@"m_init" + CodeGeneratorHelpers.GetMapperActualDtoTypeName(schemaMapper.Name) + @" = false;", noParseLines: false)
                                 .EndScope(3)
-                        .Line(@"set", indentCurrent: false)
+                        .Line(@"set", noParseLines: false)
                         .BeginScope()
-                            .Line(@"lock (m_lockObject)", indentCurrent: false)
+                            .Line(@"lock (m_lockObject)", noParseLines: false)
                             .BeginScope()
-                                .Line(CodeGeneratorHelpers.AsPrivateFieldName(CodeGeneratorHelpers.GetMapperActualDtoTypeName(schemaMapper.Name)) + @" = value;", indentCurrent: false)
+                                .Line(CodeGeneratorHelpers.AsPrivateFieldName(CodeGeneratorHelpers.GetMapperActualDtoTypeName(schemaMapper.Name)) + @" = value;", noParseLines: false)
                             .EndScope(3)
                     .Line();
             }
@@ -248,7 +248,7 @@ namespace SydeVia.Wattle3.CodeGeneration.Generators.Mappers
             [NotNull] SchemaMapper schemaMapper)
         {
             m_text.AppendLine(@"    /// <summary>");
-            m_text.Append(CodeGeneratorHelpers.GetDocCommentBody(indent: @"    ", text: schemaMapper.Description));
+            m_text.Append(CodeGeneratorHelpers.GetDocCommentBody(prefix: @"    ", text: schemaMapper.Description));
             m_text.AppendLine(@"    /// </summary>");
             m_text.AppendLine(@"    [TestFixture]");
             m_text.AppendLine(@"    // ReSharper disable once PartialTypeWithSinglePart");
@@ -382,7 +382,7 @@ namespace SydeVia.Wattle3.CodeGeneration.Generators.Mappers
 
             // IIF
 
-            if (schemaMapper.DeleteMode == SchemaMapperDeleteMode.IIF)
+            if (schemaMapper.DeleteMode == SchemaMapperDeleteMode.Available)
             {
             m_text.AppendLine(@"            result." + CodeGeneratorHelpers.GetPublicFieldName(schemaMapper.AvailableField.Name) + @" = true;");
             }
@@ -431,7 +431,7 @@ namespace SydeVia.Wattle3.CodeGeneration.Generators.Mappers
 
             // IIF
 
-            if (schemaMapper.DeleteMode == SchemaMapperDeleteMode.IIF)
+            if (schemaMapper.DeleteMode == SchemaMapperDeleteMode.Available)
             {
             m_text.AppendLine(@"            Assert.AreEqual(expected." + CodeGeneratorHelpers.GetPublicFieldName(schemaMapper.AvailableField.Name) + @", actual." + CodeGeneratorHelpers.GetPublicFieldName(schemaMapper.AvailableField.Name) + @");");
             }
@@ -476,7 +476,7 @@ namespace SydeVia.Wattle3.CodeGeneration.Generators.Mappers
 
             // IIF
 
-            if (schemaMapper.DeleteMode == SchemaMapperDeleteMode.IIF)
+            if (schemaMapper.DeleteMode == SchemaMapperDeleteMode.Available)
             {
             m_text.AppendLine(@"            Assert.AreEqual(expected." + CodeGeneratorHelpers.GetPublicFieldName(schemaMapper.AvailableField.Name) + @", actual." + CodeGeneratorHelpers.GetPublicFieldName(schemaMapper.AvailableField.Name) + @");");
             }

@@ -165,7 +165,7 @@ namespace SydeVia.Wattle3.CodeGeneration.Generators.Mappers
                         m_text.AppendLine("                    schemaObjectFieldQuey.Description = " + CodeGeneratorHelpers.GetStringLiteral(schemaMapperField.Description) + ";");
                         m_text.AppendLine($"                    schemaObjectFieldQuey.Id = new Guid(\"{schemaMapperField.Query.Id}\");");
                         m_text.AppendLine("                    schemaObjectFieldQuey.Order = " + CodeGeneratorHelpers.GetLiteral(schemaMapperField.Query.Order) + ";");
-                        m_text.AppendLine("                    schemaObjectFieldQuey.Where = " + CodeGeneratorHelpers.GetLiteral(schemaMapperField.Query.Order) + ";");
+                        m_text.AppendLine("                    schemaObjectFieldQuey.Where = " + CodeGeneratorHelpers.GetLiteral(schemaMapperField.Query.Where) + ";");
                         m_text.AppendLine("                    schemaObjectFieldQuey.Name = " + CodeGeneratorHelpers.GetStringLiteral(schemaMapperField.Name) + ";");
                         m_text.AppendLine("                }");
                         m_text.AppendLine("                #endregion Поле " + schemaMapperField.Name);
@@ -183,7 +183,7 @@ namespace SydeVia.Wattle3.CodeGeneration.Generators.Mappers
                     m_text.AppendLine("                    schemaObjectFieldQuey.Description = " + CodeGeneratorHelpers.GetStringLiteral(schemaMapper.Description) + ";");
                     m_text.AppendLine($"                    schemaObjectFieldQuey.Id = new Guid(\"{schemaMapper.IdentityField.Query.Id}\");");
                     m_text.AppendLine("                    schemaObjectFieldQuey.Order = " + CodeGeneratorHelpers.GetLiteral(schemaMapper.IdentityField.Query.Order) + ";");
-                    m_text.AppendLine("                    schemaObjectFieldQuey.Where = " + CodeGeneratorHelpers.GetLiteral(schemaMapper.IdentityField.Query.Order) + ";");
+                    m_text.AppendLine("                    schemaObjectFieldQuey.Where = " + CodeGeneratorHelpers.GetLiteral(schemaMapper.IdentityField.Query.Where) + ";");
                     m_text.AppendLine("                    schemaObjectFieldQuey.Name = " + CodeGeneratorHelpers.GetStringLiteral(schemaMapper.IdentityField.Name) + ";");
                     m_text.AppendLine("                }");
                     m_text.AppendLine("                #endregion Поле " + schemaMapper.IdentityField.Name);

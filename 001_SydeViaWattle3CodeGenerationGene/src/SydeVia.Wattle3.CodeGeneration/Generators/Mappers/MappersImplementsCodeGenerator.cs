@@ -22,7 +22,7 @@ namespace SydeVia.Wattle3.CodeGeneration.Generators.Mappers
                 return generator.Generate(schemaMappers);
             }
 
-            if (schemaMappers.Storage == SchemaMapperStorage.PosgtreSql)
+            if (schemaMappers.Storage == SchemaMapperStorage.PostgreSql)
             {
                 var generator = new PostgreSqlMappersImplementsCodeGenerator();
                 return generator.Generate(schemaMappers);

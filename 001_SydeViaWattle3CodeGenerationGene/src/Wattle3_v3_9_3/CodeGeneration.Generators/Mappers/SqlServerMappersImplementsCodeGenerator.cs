@@ -154,7 +154,7 @@ namespace SydeVia.Wattle3.CodeGeneration.Generators.Mappers
                 "/// " + methodDescription);
                 
             
-            var isHideDeleteMode = schemaMapper.DeleteMode == SchemaMapperDeleteMode.Hide || schemaMapper.DeleteMode == SchemaMapperDeleteMode.HideAndVersioning;
+            var isHideDeleteMode = schemaMapper.DeleteMode == SchemaMapperDeleteMode.AllowSoft || schemaMapper.DeleteMode == SchemaMapperDeleteMode.Available;
             if (isHideDeleteMode)
             {
                 codeText.Line("/// ВАЖНО : Получение не учитывает скрытые записи.");
@@ -371,7 +371,7 @@ namespace SydeVia.Wattle3.CodeGeneration.Generators.Mappers
                 "/// " + methodDescription);
                 
             
-            var isHideDeleteMode = schemaMapper.DeleteMode == SchemaMapperDeleteMode.Hide || schemaMapper.DeleteMode == SchemaMapperDeleteMode.HideAndVersioning;
+            var isHideDeleteMode = schemaMapper.DeleteMode == SchemaMapperDeleteMode.AllowSoft || schemaMapper.DeleteMode == SchemaMapperDeleteMode.Available;
             if (isHideDeleteMode)
             {
                 codeText.Line("/// ВАЖНО : Выбор не учитывает скрытые записи.");

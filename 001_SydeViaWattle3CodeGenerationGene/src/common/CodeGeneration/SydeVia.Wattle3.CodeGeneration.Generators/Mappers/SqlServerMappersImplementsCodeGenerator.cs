@@ -102,8 +102,8 @@ namespace SydeVia.Wattle3.CodeGeneration.Generators.Mappers
 				.Line("/// <summary>\r\n" + // [TAGSDOCOPEN]
 				      "/// " + methodDescription, false);
 
-			if (schemaMapper.DeleteMode == SchemaMapperDeleteMode.HidingLogical ||
-				schemaMapper.DeleteMode == SchemaMapperDeleteMode.HidingAvailable)
+			if (schemaMapper.DeleteMode == SchemaMapperDeleteMode.AllowSoft ||
+				schemaMapper.DeleteMode == SchemaMapperDeleteMode.Available)
 			{
 				codeText
 					.Line("/// ВАЖНО : Проверка не учитывает скрытые записи.", false);
@@ -119,8 +119,8 @@ namespace SydeVia.Wattle3.CodeGeneration.Generators.Mappers
 					.Line("/// <param name=\"" + name + "\">" + description + "</param>", false);
 			}
 
-			if (schemaMapper.DeleteMode == SchemaMapperDeleteMode.HidingLogical ||
-			    schemaMapper.DeleteMode == SchemaMapperDeleteMode.HidingAvailable)
+			if (schemaMapper.DeleteMode == SchemaMapperDeleteMode.AllowSoft ||
+			    schemaMapper.DeleteMode == SchemaMapperDeleteMode.Available)
 			{
 				codeText
 					.Line(
@@ -268,8 +268,8 @@ namespace SydeVia.Wattle3.CodeGeneration.Generators.Mappers
 				.Line("/// <summary>\r\n" + // [TAGSDOCOPEN]
 				"/// " + methodDescription, false);
 
-			if (schemaMapper.DeleteMode == SchemaMapperDeleteMode.HidingLogical ||
-				schemaMapper.DeleteMode == SchemaMapperDeleteMode.HidingAvailable)
+			if (schemaMapper.DeleteMode == SchemaMapperDeleteMode.AllowSoft ||
+				schemaMapper.DeleteMode == SchemaMapperDeleteMode.Available)
 			{
 				codeText
 					.Line("/// ВАЖНО : Проверка не учитывает скрытые записи.", false);
@@ -288,8 +288,8 @@ namespace SydeVia.Wattle3.CodeGeneration.Generators.Mappers
 			codeText
 				.Line("/// <param name=\"cancellationToken\">Токен отмены.</param>", false);
 
-			if (schemaMapper.DeleteMode == SchemaMapperDeleteMode.HidingLogical ||
-			    schemaMapper.DeleteMode == SchemaMapperDeleteMode.HidingAvailable)
+			if (schemaMapper.DeleteMode == SchemaMapperDeleteMode.AllowSoft ||
+			    schemaMapper.DeleteMode == SchemaMapperDeleteMode.Available)
 			{
 				codeText
 					.Line(
@@ -456,8 +456,8 @@ namespace SydeVia.Wattle3.CodeGeneration.Generators.Mappers
 				.Line("/// <summary>\r\n/// " + methodDescription, false);
 
 			var deletingOnlyActual =
-				schemaMapper.DeleteMode == SchemaMapperDeleteMode.HidingLogical ||
-				schemaMapper.DeleteMode == SchemaMapperDeleteMode.HidingAvailable;
+				schemaMapper.DeleteMode == SchemaMapperDeleteMode.AllowSoft ||
+				schemaMapper.DeleteMode == SchemaMapperDeleteMode.Available;
 
 			if (deletingOnlyActual)
 			{
@@ -595,8 +595,8 @@ namespace SydeVia.Wattle3.CodeGeneration.Generators.Mappers
 				.Line("/// <summary>\r\n/// " + methodDescription, false);
 
 			var deletingOnlyActual =
-				schemaMapper.DeleteMode == SchemaMapperDeleteMode.HidingLogical ||
-				schemaMapper.DeleteMode == SchemaMapperDeleteMode.HidingAvailable;
+				schemaMapper.DeleteMode == SchemaMapperDeleteMode.AllowSoft ||
+				schemaMapper.DeleteMode == SchemaMapperDeleteMode.Available;
 			
 			if (deletingOnlyActual)
 			{

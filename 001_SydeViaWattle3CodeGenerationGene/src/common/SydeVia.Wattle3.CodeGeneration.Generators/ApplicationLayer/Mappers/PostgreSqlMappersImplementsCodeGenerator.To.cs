@@ -63,8 +63,8 @@ namespace SydeVia.Wattle3.CodeGeneration.Generators.Mappers
 				.Line();
 							
 
-			var isDeleted = schemaMapper.DeleteMode == SchemaMapperDeleteMode.Availability
-                    || schemaMapper.DeleteMode == SchemaMapperDeleteMode.PrototypeField;
+			var isDeleted = schemaMapper.DeleteMode == SchemaMapperDeleteMode.AllowSoft
+                    || schemaMapper.DeleteMode == SchemaMapperDeleteMode.Available;
 			
 			mct.SummarySimple($"{methodDescription}{(isDeleted ? Environment.NewLine+"ВАЖНО : Получение не учитывает скрытые записи." : "")}");
 			mct.Line("/// <param name=\"session\">Сессия БД.</param>", false);
@@ -241,8 +241,8 @@ namespace SydeVia.Wattle3.CodeGeneration.Generators.Mappers
             }
 			
 
-			var isDeleted = schemaMapper.DeleteMode == SchemaMapperDeleteMode.Availability
-                    || schemaMapper.DeleteMode == SchemaMapperDeleteMode.PrototypeField;
+			var isDeleted = schemaMapper.DeleteMode == SchemaMapperDeleteMode.AllowSoft
+                    || schemaMapper.DeleteMode == SchemaMapperDeleteMode.Available;
 			
 			mct.SummarySimple($"{methodDescription}{(isDeleted ? Environment.NewLine+"ВАЖНО : Выбор не учитывает скрытые записи." : "")}");
 			mct.Line("/// <param name=\"session\">Сессия БД.</param>", false);
@@ -474,8 +474,8 @@ namespace SydeVia.Wattle3.CodeGeneration.Generators.Mappers
 				.Line($"partial void CatchExceptionOn{methodName}(IMappersSession session, Exception exception{methodParametersText});", false)
 				.Line();
 
-			var isDeleted = schemaMapper.DeleteMode == SchemaMapperDeleteMode.Availability
-                    || schemaMapper.DeleteMode == SchemaMapperDeleteMode.PrototypeField;
+			var isDeleted = schemaMapper.DeleteMode == SchemaMapperDeleteMode.AllowSoft
+                    || schemaMapper.DeleteMode == SchemaMapperDeleteMode.Available;
 			
 			mct.SummarySimple($"{methodDescription}{(isDeleted ? Environment.NewLine+"ВАЖНО : Выбор не учитывает скрытые записи." : "")}");
 			mct.Line("/// <param name=\"session\">Сессия БД.</param>", false);

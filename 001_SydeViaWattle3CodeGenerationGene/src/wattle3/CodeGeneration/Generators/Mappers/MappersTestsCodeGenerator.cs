@@ -23,7 +23,7 @@ namespace SydeVia.Wattle3.CodeGeneration.Generators.Mappers
                 return generator.Generate(schemaMappers);
             }
 
-            if (schemaMappers.Storage == Common.SchemaMapperStorage.Postgres)
+            if (schemaMappers.Storage == Common.SchemaMapperStorage.PostgreSql)
             {
                 var generator = new PostgreSqlMappersTestsCodeGenerator();
                 return generator.Generate(schemaMappers);

@@ -334,7 +334,7 @@ namespace SydeVia.Wattle3.CodeGeneration.Generators.Mappers
                 m_text.AppendLine("            result." + CodeGeneratorHelpers.GetPublicFieldName(schemaMapperField.Name) + " = SqlServerRandomValuesProvider.GetRandomValue<" + CodeGeneratorHelpers.GetTypeName(schemaMapperField.Type) + ">(" + args + ");");
             }
 
-            if (schemaMapper.DeleteMode == SchemaMapperDeleteMode.Logical)
+            if (schemaMapper.DeleteMode == SchemaMapperDeleteMode.Available)
             {
                 m_text.AppendLine("            result." + CodeGeneratorHelpers.GetPublicFieldName(schemaMapper.AvailableField.Name) + " = true;");
             }
@@ -361,7 +361,7 @@ namespace SydeVia.Wattle3.CodeGeneration.Generators.Mappers
                 m_text.AppendLine("            Assert.AreEqual(expected." + CodeGeneratorHelpers.GetPublicFieldName(schemaMapperField.Name) + ", actual." + CodeGeneratorHelpers.GetPublicFieldName(schemaMapperField.Name) + ");");
             }
 
-            if (schemaMapper.DeleteMode == SchemaMapperDeleteMode.Logical)
+            if (schemaMapper.DeleteMode == SchemaMapperDeleteMode.Available)
             {
                 m_text.AppendLine("            Assert.AreEqual(expected." + CodeGeneratorHelpers.GetPublicFieldName(schemaMapper.AvailableField.Name) + ", actual." + CodeGeneratorHelpers.GetPublicFieldName(schemaMapper.AvailableField.Name) + ");");
             }
@@ -381,7 +381,7 @@ namespace SydeVia.Wattle3.CodeGeneration.Generators.Mappers
                 m_text.AppendLine("            Assert.AreEqual(expected." + CodeGeneratorHelpers.GetPublicFieldName(schemaMapperField.Name) + ", actual." + CodeGeneratorHelpers.GetPublicFieldName(schemaMapperField.Name) + ");");
             }
 
-            if (schemaMapper.DeleteMode == SchemaMapperDeleteMode.Logical)
+            if (schemaMapper.DeleteMode == SchemaMapperDeleteMode.Available)
             {
                 m_text.AppendLine("            Assert.AreEqual(expected." + CodeGeneratorHelpers.GetPublicFieldName(schemaMapper.AvailableField.Name) + ", actual." + CodeGeneratorHelpers.GetPublicFieldName(schemaMapper.AvailableField.Name) + ");");
             }
