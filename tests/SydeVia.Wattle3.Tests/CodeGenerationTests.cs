@@ -178,6 +178,7 @@ namespace SydeVia.Wattle3.Tests
                 string[] files = Directory.GetFiles(output).Select(Path.GetFileName).OrderBy(item => item).ToArray();
                 Assert.Contains("0.SqlServer.Interfaces.cs", files);
                 Assert.Contains("1.PostgreSql.Tests.cs", files);
+                Assert.Contains("0.SqlServer.Implements.cs", files);
                 foreach (string file in Directory.GetFiles(output))
                 {
                     Parse(File.ReadAllText(file));

@@ -22,6 +22,7 @@ try
         {
             { "Interfaces", new MappersInterfacesCodeGenerator().Generate(schemaMappers) },
             { "Common", new MappersCommonCodeGenerator().Generate(schemaMappers) },
+            { "Implements", new MappersImplementsCodeGenerator().Generate(schemaMappers) },
             { "Tests", new MappersTestsCodeGenerator().Generate(schemaMappers) },
         };
         foreach (KeyValuePair<string, string> file in files)

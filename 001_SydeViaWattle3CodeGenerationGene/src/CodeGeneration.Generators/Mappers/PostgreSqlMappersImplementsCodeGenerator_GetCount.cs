@@ -8,7 +8,6 @@ using SydeVia.Wattle3.CodeGeneration.Common;
 using SydeVia.Wattle3.CodeGeneration.Generators.Schem;
 using SydeVia.Wattle3.Common;
 using SydeVia.Wattle3.Common.Exceptions;
-using SydeVia.Wattle3.Common.Json;
 using SydeVia.Wattle3.Primitives;
 
 namespace SydeVia.Wattle3.CodeGeneration.Generators.Mappers

@@ -4,7 +4,6 @@ using System.Linq;
 using System.Text;
 using JetBrains.Annotations;
 using SydeVia.Wattle3.CodeGeneration.Common;
-using SydeVia.Wattle3.CodeGeneration.Generators.Extensions;
 using SydeVia.Wattle3.CodeGeneration.Generators.Schem;
 
 namespace SydeVia.Wattle3.CodeGeneration.Generators.Mappers

@@ -257,6 +257,18 @@ namespace SydeVia.Wattle3.CodeGeneration.Generators.Mappers
         }
 
         /// <summary>
+        /// Открыть блок кода, записать его содержимое и закрыть блок.
+        /// </summary>
+        /// <param name="action">Запись содержимого блока.</param>
+        public MapperCodeText OpenScopeLine(Action action)
+        {
+            BeginScope();
+            action?.Invoke();
+            EndScope();
+            return this;
+        }
+
+        /// <summary>
         /// Adds the code that opens the scope.
         /// </summary>
         public MapperCodeText BeginScope()

@@ -3,9 +3,6 @@ using System.Collections.Generic;
 using System.Text;
 using SydeVia.Wattle3.CodeGeneration.Common;
 using SydeVia.Wattle3.CodeGeneration.Generators.Schem;
-using SydeVia.Wattle3.CodeGeneration.Generators.Targets;
-using SydeVia.Wattle3.CodeGeneration.Schem;
-using SydeVia.Wattle3.Common.Extensions;
 
 namespace SydeVia.Wattle3.CodeGeneration.Generators.Mappers
 {
@@ -76,7 +73,7 @@ namespace SydeVia.Wattle3.CodeGeneration.Generators.Mappers
             if (isHideDeleteMode)
             {
                 parameterNameAvailable = "@Old_" + CodeGeneratorHelpers.AsPublicFieldName(columnNameAvailable);
-                codeText.Line();
+                sqlText.AppendLine();
                 sqlText.Append("AND (" + dbColumnNameAvailable + " = " + parameterNameAvailable + ")");
             }
 

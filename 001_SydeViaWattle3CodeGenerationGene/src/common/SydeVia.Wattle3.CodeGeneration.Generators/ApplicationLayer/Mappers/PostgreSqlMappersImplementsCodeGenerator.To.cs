@@ -418,6 +418,7 @@ namespace SydeVia.Wattle3.CodeGeneration.Generators.Mappers
                                     mct.Line("await reader.SilentDisposeAsync().ConfigureAwait(false);", false);
                                 })
                                 ;
+						});
 							mct
                                 .Line("finally", false)
                                 .OpenScopeLine(() =>
@@ -425,7 +426,6 @@ namespace SydeVia.Wattle3.CodeGeneration.Generators.Mappers
                                     mct.Line("await command.SilentDisposeAsync().ConfigureAwait(false);", false);
                                 })
                                 ;
-						});
 
 				});
 				
@@ -650,6 +650,7 @@ namespace SydeVia.Wattle3.CodeGeneration.Generators.Mappers
                                     mct.Line("reader.SilentDispose();", false);
                                 })
                                 ;
+						});
 							mct
                                 .Line("finally", false)
                                 .OpenScopeLine(() =>
@@ -657,7 +658,6 @@ namespace SydeVia.Wattle3.CodeGeneration.Generators.Mappers
                                     mct.Line("command.SilentDispose();", false);
                                 })
                                 ;
-						});
 
 				});
 				

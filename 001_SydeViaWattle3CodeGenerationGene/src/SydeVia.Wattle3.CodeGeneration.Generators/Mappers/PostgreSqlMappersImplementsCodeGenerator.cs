@@ -1,0 +1,407 @@
+using System;
+using System.Linq;
+using System.Text;
+using SydeVia.Wattle3.CodeGeneration.Common;
+using SydeVia.Wattle3.CodeGeneration.Generators.Schem;
+
+namespace SydeVia.Wattle3.CodeGeneration.Generators.Mappers
+{
+    /// <summary>
+    /// Генератор реализаций мапперов PostgreSQL.
+    /// </summary>
+    public partial class PostgreSqlMappersImplementsCodeGenerator
+    {
+        #region Fields
+        private StringBuilder m_text;
+        #endregion Fields
+
+        #region Public: Methods
+
+        /// <summary>
+        /// Генерация.
+        /// </summary>
+        public string Generate(SchemaMappers schemaMappers)
+        {
+            if (schemaMappers == null)
+            {
+                throw new ArgumentNullException(nameof(schemaMappers));
+            }
+
+            m_text = new StringBuilder();
+
+            m_text.AppendLine("/*");
+            m_text.AppendLine("* Файл создан автоматически. Не редактировать вручную.");
+            m_text.AppendLine("*");
+            m_text.AppendLine("* Реализации мапперов.");
+            m_text.AppendLine("*");
+            m_text.AppendLine("* Генератор - " + GetType().FullName);
+            m_text.AppendLine("*/");
+            m_text.Append(new UsingBuilder()
+                .Add("System")
+                .Add("System.Collections.Generic")
+                .Add("System.Data")
+                .Add("System.Text")
+                .Add("System.Threading")
+                .Add("System.Threading.Tasks")
+                .Add("System.Runtime.ExceptionServices")
+                .Add("System.Diagnostics.CodeAnalysis")
+                .Add("System.Runtime.CompilerServices")
+                .Add("Npgsql")
+                .Add("NpgsqlTypes")
+                .Add("SydeVia.Wattle3.DomainObjects.Interfaces")
+                .Add("SydeVia.Wattle3.Mappers")
+                .Add("SydeVia.Wattle3.Mappers.PostgreSql")
+                .Add("SydeVia.Wattle3.Mappers.PostgreSql.Schema")
+                .Add("SydeVia.Wattle3.Utils")
+                .Add("SydeVia.Wattle3.Infrastructures.Interfaces.Monitors")
+                .Add("SydeVia.Wattle3.Mappers.Interfaces")
+                .Add("SydeVia.Wattle3.Caching.Interfaces")
+                .Add("SydeVia.Wattle3.Primitives")
+                .Add("SydeVia.Wattle3.Mappers.Primitives")
+                .Add("Constants = SydeVia.Wattle3.Mappers.Constants")
+                .Add(schemaMappers.CodeGeneration.MappersIntefacesNamespaceName)
+                .Release());
+            m_text.AppendLine("");
+            m_text.AppendLine("#pragma warning disable 1591");
+            m_text.AppendLine("");
+            m_text.AppendLine("// ReSharper disable once CheckNamespace");
+            m_text.AppendLine("namespace " + schemaMappers.CodeGeneration.MappersImplementsNamespaceName);
+            m_text.AppendLine("{");
+
+            GeneratePostgreSqlSchemaQueriesProvider(schemaMappers);
+            GenerateMappers(schemaMappers);
+            foreach (var schemaMapper in schemaMappers.Mappers)
+            {
+                GenerateMapperImplement(schemaMapper);
+            }
+
+            m_text.AppendLine("}");
+
+            // Закавычивание идентификаторов в тексте SQL.
+            var result = m_text
+                .Replace(CodeGeneratorHelpers.PostgreSqlDelimitedIdentifierPreGeneration, CodeGeneratorHelpers.PostgreSqlDelimitedIdentifierSqlCode)
+                .ToString();
+
+            m_text = null;
+
+            return (result);
+        }
+
+        #endregion Public: Methods
+
+        #region Private: Methods
+
+        /// <summary>
+        /// Имя таблицы маппера для SQL.
+        /// </summary>
+        private static string GetTableName(SchemaMapper schemaMapper, bool asCodeLiteral)
+        {
+            var storage = (SchemaMapperStoragePostgreSql)schemaMapper.Storage;
+            return CodeGeneratorHelpers.GetPostgreSqlTableName(SchemaMapperBuilder.BuildDbTableName(schemaMapper.Name, storage.Name), storage.IsQuotedName, asCodeLiteral);
+        }
+
+        private void GeneratePostgreSqlSchemaQueriesProvider(SchemaMappers schemaMappers)
+        {
+            m_text.AppendLine("    public static class PostgreSqlSchemaQueriesProvider");
+            m_text.AppendLine("    {");
+            m_text.AppendLine("        public static readonly PostgreSqlSchemaQueries Schema;");
+            m_text.AppendLine("");
+            m_text.AppendLine("        static PostgreSqlSchemaQueriesProvider()");
+            m_text.AppendLine("        {");
+            m_text.AppendLine("            Schema = new PostgreSqlSchemaQueries();");
+            m_text.AppendLine("");
+
+            foreach (var schemaMapper in schemaMappers.Mappers)
+            {
+                m_text.AppendLine("            #region Объект " + schemaMapper.Name);
+                m_text.AppendLine("");
+                m_text.AppendLine("            {");
+                m_text.AppendLine("                var schemaObjectQuey = new PostgreSqlSchemaObjectQuey();");
+                m_text.AppendLine("                Schema.Objects.Add(schemaObjectQuey);");
+                m_text.AppendLine("");
+                m_text.AppendLine("                schemaObjectQuey.Description = " + CodeGeneratorHelpers.AsLiteral(schemaMapper.Description) + ";");
+                m_text.AppendLine("                schemaObjectQuey.Id = new Guid(\"" + schemaMapper.Id + "\");");
+                m_text.AppendLine(schemaMapper.IdentityField.Query != null
+                    ? "                schemaObjectQuey.IdentityFieldId = new Guid(\"" + schemaMapper.IdentityField.Query.Id + "\");"
+                    : "                schemaObjectQuey.IdentityFieldId = null;");
+                m_text.AppendLine("");
+
+                var tableName = GetTableName(schemaMapper, false);
+                foreach (var schemaField in schemaMapper.Fields)
+                {
+                    WriteSchemaObjectFieldQuey(schemaField.Name, schemaField.Description, schemaField.Query, new FieldNamesPoint(schemaField).ColumnName, tableName);
+                }
+
+                WriteSchemaObjectFieldQuey(schemaMapper.IdentityField.Name, schemaMapper.Description, schemaMapper.IdentityField.Query,
+                    new FieldNamesPoint(schemaMapper.IdentityField).ColumnName, tableName);
+
+                m_text.AppendLine("            }");
+                m_text.AppendLine("");
+                m_text.AppendLine("            #endregion Объект " + schemaMapper.Name);
+                m_text.AppendLine("");
+            }
+
+            m_text.AppendLine("        }");
+            m_text.AppendLine("    }");
+            m_text.AppendLine("");
+        }
+
+        /// <summary>
+        /// Описание поля, доступного для запросов.
+        /// </summary>
+        private void WriteSchemaObjectFieldQuey(string name, string description, SchemaMapperFieldQuery query, string columnName, string tableName)
+        {
+            if (query == null)
+            {
+                return;
+            }
+
+            m_text.AppendLine("                #region Поле " + name);
+            m_text.AppendLine("");
+            m_text.AppendLine("                {");
+            m_text.AppendLine("                    var schemaObjectFieldQuey = new PostgreSqlSchemaObjectFieldQuey();");
+            m_text.AppendLine("                    schemaObjectQuey.Fields.Add(schemaObjectFieldQuey);");
+            m_text.AppendLine("");
+            m_text.AppendLine("                    schemaObjectFieldQuey.Description = " + CodeGeneratorHelpers.AsLiteral(description) + ";");
+            m_text.AppendLine("                    schemaObjectFieldQuey.Id = new Guid(\"" + query.Id + "\");");
+            m_text.AppendLine("                    schemaObjectFieldQuey.Order = " + CodeGeneratorHelpers.AsLiteral(query.Order) + ";");
+            m_text.AppendLine("                    schemaObjectFieldQuey.Where = " + CodeGeneratorHelpers.AsLiteral(query.Where) + ";");
+            m_text.AppendLine("                    schemaObjectFieldQuey.Name = " + CodeGeneratorHelpers.AsLiteral(columnName) + ";");
+            var evaluatedValue = ((SchemaMapperFieldQueryStoragePostgreSql)query.Storage)?.EvaluatedValue;
+            m_text.AppendLine("                    schemaObjectFieldQuey.EvaluatedValue = " + (evaluatedValue != null
+                ? CodeGeneratorHelpers.AsLiteral(evaluatedValue.Replace("%TableName%", tableName).Replace("%ColumnName%", columnName))
+                : "null") + ";");
+            m_text.AppendLine("                }");
+            m_text.AppendLine("");
+            m_text.AppendLine("                #endregion Поле " + name);
+            m_text.AppendLine("");
+        }
+
+        private void GenerateMappers(SchemaMappers schemaMappers)
+        {
+            m_text.AppendLine("    [SuppressMessage(\"ReSharper\", \"PartialTypeWithSinglePart\")]");
+            m_text.AppendLine("    [SuppressMessage(\"ReSharper\", \"PartialMethodWithSinglePart\")]");
+            m_text.AppendLine("    public partial class Mappers : BasePostgreSqlMappers");
+            m_text.AppendLine("    {");
+            m_text.AppendLine("        private readonly IPostgreSqlMapperSelectFilterFactory m_selectFilterFactory;");
+            m_text.AppendLine("");
+            m_text.AppendLine("        [SuppressMessage(\"ReSharper\", \"RedundantCast\")]");
+            m_text.AppendLine("        public Mappers(IMappersExceptionPolicy exceptionPolicy, string connectionString, ITimeService timeService, Guid id, string name, string description, int commandTimeout = CommandTimeoutInfinity, object context = null)");
+            m_text.AppendLine("            : base(exceptionPolicy, connectionString, timeService, id, name, description, commandTimeout)");
+            m_text.AppendLine("        {");
+            m_text.AppendLine("            OnEnterConstructor(context);");
+            m_text.AppendLine("");
+            m_text.AppendLine("            if (m_selectFilterFactory == null)");
+            m_text.AppendLine("            {");
+            m_text.AppendLine("                var selectFilterContext = new PostgreSqlMapperSelectFilterContext(PostgreSqlSchemaQueriesProvider.Schema);");
+            m_text.AppendLine("                m_selectFilterFactory = new PostgreSqlMapperSelectFilterFactory(selectFilterContext);");
+            m_text.AppendLine("            }");
+            m_text.AppendLine("");
+            foreach (var schemaMapper in schemaMappers.Mappers)
+            {
+                m_text.AppendLine("            AddMapper(new " + CodeGeneratorHelpers.GetMapperImplementTypeName(schemaMapper.Name) + "(exceptionPolicy, m_selectFilterFactory" +
+                                  (schemaMapper.IsOverrideTableName ? ", (string)null, (Guid?)null" : "") + "));");
+            }
+
+            m_text.AppendLine("");
+            m_text.AppendLine("            OnExitConstructor(context);");
+            m_text.AppendLine("        }");
+            m_text.AppendLine("");
+            m_text.AppendLine("        protected override string GetMapperDisplayName(Guid mapperId)");
+            m_text.AppendLine("        {");
+            m_text.AppendLine("            return (WellknownMappers.GetDisplayName(mapperId));");
+            m_text.AppendLine("        }");
+            m_text.AppendLine("");
+            m_text.AppendLine("        /// <summary>");
+            m_text.AppendLine("        /// Начало конструктора реестра маппперов.");
+            m_text.AppendLine("        /// </summary>");
+            m_text.AppendLine("        partial void OnEnterConstructor(object context);");
+            m_text.AppendLine("");
+            m_text.AppendLine("        /// <summary>");
+            m_text.AppendLine("        /// Конец конструктора реестра маппперов.");
+            m_text.AppendLine("        /// </summary>");
+            m_text.AppendLine("        partial void OnExitConstructor(object context);");
+            m_text.AppendLine("    }");
+            m_text.AppendLine("");
+        }
+
+        /// <summary>
+        /// Параметры метода по полям альтернативного ключа или коллекции.
+        /// </summary>
+        private static (string methodParameterType, string methodParameterName, string methodParameterDescription, SchemaMapperField field, bool ignoreDbSize)[] GetMethodParameters(
+            System.Collections.Generic.IEnumerable<(SchemaMapperField Field, bool IgnoreDbSize)> fields)
+        {
+            return fields
+                .Select(item => (CodeGeneratorHelpers.GetTypeName(item.Field.Type), "arg" + CodeGeneratorHelpers.AsPublicFieldName(item.Field.Name), item.Field.Description, item.Field, item.IgnoreDbSize))
+                .ToArray();
+        }
+
+        /// <summary>
+        /// Формирование класса маппера.
+        /// </summary>
+        /// <param name="schemaMapper">Схема маппера.</param>
+        private void GenerateMapperImplement(SchemaMapper schemaMapper)
+        {
+            var typeName = CodeGeneratorHelpers.GetMapperImplementTypeName(schemaMapper.Name);
+            const string codeTextTableNameAsInnerText = "\" + m_tableName + @\"";
+            var pointIdentity = new FieldNamesPoint(schemaMapper.IdentityField);
+            var fieldStorageIdentity = (SchemaMapperIdentityFieldStoragePostgreSql)schemaMapper.IdentityField.Storage;
+            var pointRevision = schemaMapper.RevisionField != null ? new FieldNamesPoint(schemaMapper.RevisionField) : null;
+            var pointAvailable = schemaMapper.AvailableField != null ? new FieldNamesPoint(schemaMapper.AvailableField) : null;
+            var fieldStorageAvailable = (SchemaMapperAvailableFieldStoragePostgreSql)schemaMapper.AvailableField?.Storage;
+            var identityParameters = new (string methodParameterType, string methodParameterName, string methodParameterDescription, SchemaMapperField field, bool ignoreDbSize)[]
+            {
+                ("long", "id", "Идентити записи.", null, false),
+            };
+
+            m_text.AppendLine("    /// <summary>");
+            m_text.Append(CodeGeneratorHelpers.GetDocCommentBody("    ", schemaMapper.Description));
+            m_text.AppendLine("    /// </summary>");
+            m_text.AppendLine("    [SuppressMessage(\"ReSharper\", \"PartialTypeWithSinglePart\")]");
+            m_text.AppendLine("    [SuppressMessage(\"ReSharper\", \"PartialMethodWithSinglePart\")]");
+            m_text.AppendLine("    public partial class " + typeName + " : BasePostgreSqlMapper, " + CodeGeneratorHelpers.GetMapperIntefaceTypeName(schemaMapper.Name));
+            m_text.AppendLine("    {");
+
+            var mct = new MapperCodeText(m_text);
+            mct
+                .Line("private readonly IPostgreSqlMapperSelectFilterFactory m_selectFilterFactory;")
+                .Line("private readonly string m_tableName;")
+                .Line()
+                .Line("public " + typeName + "(IMappersExceptionPolicy exceptionPolicy, IPostgreSqlMapperSelectFilterFactory selectFilterFactory)")
+                .Line("    : this(exceptionPolicy, selectFilterFactory, (string)null, (Guid?)null)")
+                .BeginScope()
+                .EndScope()
+                .Line()
+                .SummarySimple("Конструктор с переопределением имени таблицы и идентификатора маппера.")
+                .Line("public " + typeName + "(IMappersExceptionPolicy exceptionPolicy, IPostgreSqlMapperSelectFilterFactory selectFilterFactory, string tableName, Guid? id)")
+                .Line("    : base(exceptionPolicy, id ?? WellknownMappers." + CodeGeneratorHelpers.GetPublicFieldName(schemaMapper.Name) + ")")
+                .BeginScope()
+                .Line("m_selectFilterFactory = selectFilterFactory ?? throw new ArgumentNullException(nameof(selectFilterFactory));")
+                .Line("m_tableName = tableName ?? " + GetTableName(schemaMapper, true) + ";")
+                .EndScope()
+                .Line()
+                .SummarySimple("Имя таблицы БД.")
+                .Line("public string TableName { [MethodImpl(MethodImplOptions.AggressiveInlining)] get => m_tableName; }")
+                .Line();
+
+            WriteColumnIndexesAndRead(mct, schemaMapper, pointIdentity, fieldStorageIdentity, pointRevision);
+
+            WriteExists(mct, schemaMapper, codeTextTableNameAsInnerText, pointAvailable, fieldStorageAvailable, pointIdentity, fieldStorageIdentity,
+                "id", "Exists", "Проверка существования записи с указаным идентити.", identityParameters);
+            WriteExistsAsync(mct, schemaMapper, codeTextTableNameAsInnerText, pointAvailable, fieldStorageAvailable, pointIdentity, fieldStorageIdentity,
+                "id", "ExistsAsync", "Exists", "Проверка существования записи с указаным идентити.", identityParameters);
+            WriteGet(mct, schemaMapper, codeTextTableNameAsInnerText, pointAvailable, fieldStorageAvailable, pointIdentity, fieldStorageIdentity, pointRevision,
+                "id", "Get", "Получить запись с указаным идентити.", identityParameters);
+            WriteGetAsync(mct, schemaMapper, codeTextTableNameAsInnerText, pointAvailable, fieldStorageAvailable, pointIdentity, fieldStorageIdentity, pointRevision,
+                "id", "GetAsync", "Get", "Получить запись с указаным идентити.", identityParameters);
+
+            foreach (var (key, fields) in MappersInterfacesCodeGenerator.GetAlternateKeys(schemaMapper).Values)
+            {
+                var parameters = GetMethodParameters(fields.Select(item => (item.Item2, item.Item1.IgnoreDbSize)));
+                var description = "по альтернативному ключу '" + key.Description + "'.";
+                WriteExists(mct, schemaMapper, codeTextTableNameAsInnerText, pointAvailable, fieldStorageAvailable, null, fieldStorageIdentity,
+                    null, "ExistsBy" + key.Name, "Проверка существования записи " + description, parameters);
+                WriteExistsAsync(mct, schemaMapper, codeTextTableNameAsInnerText, pointAvailable, fieldStorageAvailable, null, fieldStorageIdentity,
+                    null, "ExistsBy" + key.Name + "Async", "ExistsBy" + key.Name, "Проверка существования записи " + description, parameters);
+                WriteGet(mct, schemaMapper, codeTextTableNameAsInnerText, pointAvailable, fieldStorageAvailable, pointIdentity, fieldStorageIdentity, pointRevision,
+                    null, "GetBy" + key.Name, "Получить запись " + description, parameters);
+                WriteGetAsync(mct, schemaMapper, codeTextTableNameAsInnerText, pointAvailable, fieldStorageAvailable, pointIdentity, fieldStorageIdentity, pointRevision,
+                    null, "GetBy" + key.Name + "Async", "GetBy" + key.Name, "Получить запись " + description, parameters);
+            }
+
+            foreach (var (collection, fields) in MappersInterfacesCodeGenerator.GetCollections(schemaMapper).Values)
+            {
+                var parameters = GetMethodParameters(fields.Select(item => (item.Item2, item.Item1.IgnoreDbSize)));
+                var description = "коллекции '" + collection.Description + "'.";
+                WriteGetEnumerator(mct, schemaMapper, codeTextTableNameAsInnerText, pointAvailable, fieldStorageAvailable, pointIdentity, fieldStorageIdentity, pointRevision,
+                    "GetEnumeratorAs" + collection.Name, "Получить итератор всех записей " + description, parameters);
+                WriteGetEnumeratorAsync(mct, schemaMapper, codeTextTableNameAsInnerText, pointAvailable, fieldStorageAvailable, pointIdentity, fieldStorageIdentity, pointRevision,
+                    "GetEnumeratorAs" + collection.Name + "Async", "GetEnumeratorAs" + collection.Name, "Получить итератор всех записей " + description, parameters);
+                WriteGetCount(mct, schemaMapper, codeTextTableNameAsInnerText, pointAvailable, fieldStorageAvailable, pointIdentity, fieldStorageIdentity,
+                    null, "GetCountBy" + collection.Name, "Получить количество записей " + description, parameters);
+                WriteGetCountAsync(mct, schemaMapper, codeTextTableNameAsInnerText, pointAvailable, fieldStorageAvailable, pointIdentity, fieldStorageIdentity,
+                    null, "GetCountBy" + collection.Name + "Async", "GetCountBy" + collection.Name, "Получить количество записей " + description, parameters);
+            }
+
+            m_text.AppendLine("    }");
+            m_text.AppendLine("");
+        }
+
+        /// <summary>
+        /// Записывает методы GetColumnIndexes (индексы колонок в reader) и Read (чтение записи из reader).
+        /// </summary>
+        private static void WriteColumnIndexesAndRead(
+            MapperCodeText mct,
+            SchemaMapper schemaMapper,
+            FieldNamesPoint pointIdentity,
+            SchemaMapperIdentityFieldStoragePostgreSql fieldStorageIdentity,
+            FieldNamesPoint pointRevision)
+        {
+            var points = new[] { pointIdentity, pointRevision }.Where(item => item != null)
+                .Concat(schemaMapper.Fields.Select(field => new FieldNamesPoint(field)))
+                .ToList();
+            var actualTypeName = CodeGeneratorHelpers.GetMapperActualDtoTypeName(schemaMapper.Name);
+
+            mct.SummarySimple("Получить индексы колонок записи.")
+                .Line("[MethodImpl(MethodImplOptions.AggressiveInlining)]")
+                .Line("private static void GetColumnIndexes(")
+                .MethodParameters(new[] { "NpgsqlDataReader reader" }.Concat(points.Select(item => "out int " + item.IndexReaderName)).ToArray())
+                .OpenScopeLine(() =>
+                {
+                    foreach (var point in points)
+                    {
+                        mct.Line(point.IndexReaderName + " = reader.GetOrdinal(" + CodeGeneratorHelpers.AsLiteral(point.UnescapedColumnName) + ");");
+                    }
+                })
+                .Line()
+                .SummarySimple("Прочитать запись.")
+                .Line("[SuppressMessage(\"ReSharper\", \"RedundantCast\")]")
+                .Line("private static " + actualTypeName + " Read(")
+                .MethodParameters(new[] { "NpgsqlDataReader reader" }.Concat(points.Select(item => "int " + item.IndexReaderName)).ToArray())
+                .OpenScopeLine(() =>
+                {
+                    mct.PragmaWarningDisableBegin("IDE0017", "Simplify object initialization")
+                        .Line("var result = new " + actualTypeName + "();")
+                        .PragmaWarningDisableEnd("IDE0017", "Simplify object initialization")
+                        .Line("result." + pointIdentity.PublicFieldName + " = " +
+                              CodeGeneratorHelpers.GetValueFromNpgsqlDataReader("reader", fieldStorageIdentity.Type, pointIdentity.IndexReaderName, schemaMapper.IdentityField.Type) + ";");
+                    if (schemaMapper.DeleteMode == SchemaMapperDeleteMode.AllowSoft || schemaMapper.DeleteMode == SchemaMapperDeleteMode.Available)
+                    {
+                        mct.Line("result." + CodeGeneratorHelpers.AsPublicFieldName(schemaMapper.AvailableField.Name) + " = true;");
+                    }
+
+                    if (pointRevision != null)
+                    {
+                        mct.Line("result." + pointRevision.PublicFieldName + " = " +
+                                 CodeGeneratorHelpers.GetValueFromNpgsqlDataReader("reader", ((SchemaMapperRevisionFieldStoragePostgreSql)schemaMapper.RevisionField.Storage).Type,
+                                     pointRevision.IndexReaderName, schemaMapper.RevisionField.Type) + ";");
+                    }
+
+                    foreach (var field in schemaMapper.Fields)
+                    {
+                        var point = new FieldNamesPoint(field);
+                        var storage = (SchemaMapperFieldStoragePostgreSql)field.Storage;
+                        var valueText = "result." + point.PublicFieldName + " = " +
+                                        CodeGeneratorHelpers.GetValueFromNpgsqlDataReader("reader", storage.Type, point.IndexReaderName, field.Type) + ";";
+                        if (storage.IsNull)
+                        {
+                            mct.Line("if (reader.IsDBNull(" + point.IndexReaderName + "))")
+                                .OpenScopeLine(() => mct.Line("result." + point.PublicFieldName + " = default;"))
+                                .Line("else")
+                                .OpenScopeLine(() => mct.Line(valueText));
+                        }
+                        else
+                        {
+                            mct.Line(valueText);
+                        }
+                    }
+
+                    mct.Line()
+                        .Line("return (result);");
+                })
+                .Line();
+        }
+
+        #endregion Private: Methods
+    }
+}
