@@ -1,3 +1,4 @@
+using System;
 using System.Collections.Generic;
 using System.Linq;
 using Microsoft.CodeAnalysis.CSharp.Syntax;
@@ -14,12 +15,6 @@ namespace SydeVia.Wattle3.Tests
         private static string Signature(MethodDeclarationSyntax method)
         {
             return method.ReturnType + " " + method.Identifier + "(" + string.Join(", ", method.ParameterList.Parameters.Select(item => item.Type.ToString())) + ")";
-        }
-
-        private static bool IsCoveredByWriters(string name)
-        {
-            return name is "Exists" or "ExistsAsync" or "Get" or "GetAsync" ||
-                   (name != "GetEnumeratorAsync" && new[] { "ExistsBy", "GetBy", "GetEnumeratorAs", "GetCountBy" }.Any(name.StartsWith));
         }
 
         [Theory]
@@ -41,12 +36,28 @@ namespace SydeVia.Wattle3.Tests
                 List<string> expected = mapperInterface.Members.OfType<MethodDeclarationSyntax>().Select(Signature).ToList();
                 List<string> actual = mapperClass.Members.OfType<MethodDeclarationSyntax>()
                     .Where(item => item.Modifiers.Any(modifier => modifier.Text == "public")).Select(Signature).ToList();
-                Assert.Equal(actual.Distinct().Count(), actual.Count);
-                Assert.Empty(actual.Except(expected));
-                Assert.Empty(mapperInterface.Members.OfType<MethodDeclarationSyntax>()
-                    .Where(item => IsCoveredByWriters(item.Identifier.Text)).Select(Signature).Except(actual));
+                Assert.Equal(expected.OrderBy(item => item), actual.OrderBy(item => item));
                 Assert.Contains(mapperClass.Members.OfType<PropertyDeclarationSyntax>(), item => item.Identifier.Text == "TableName");
             }
+        }
+
+        [Fact]
+        public void GeneratedSqlFollowsTheMapperSchema()
+        {
+            string sqlServer = new MappersImplementsCodeGenerator().Generate(CodeGenerationTests.Sample(SchemaMapperStorage.SqlServer));
+            Assert.Contains("@\"SELECT NEXT VALUE FOR [ClientSequence]\"", sqlServer);
+            Assert.Contains("@\"SELECT MAX([Id]) FROM \" + m_tableName + @\"\"", sqlServer);
+            Assert.Contains("@\"INSERT INTO \" + m_tableName + @\" ([Id], [Revision], [ClientId], [Number], [Amount], [Created]) VALUES (@Id, @Revision, @ClientId, @Number, @Amount, @Created)\"", sqlServer);
+            Assert.Contains("@\"DELETE FROM \" + m_tableName + @\" WHERE ([Id] = @Id)\"", sqlServer);
+            Assert.Contains("SET [Available] = @Available, [Revision] = [Revision] + 1 WHERE ([Id] = @Id) AND ([Available] = @Old_Available) AND ([Revision] = @Revision)", sqlServer);
+
+            string postgreSql = new MappersImplementsCodeGenerator().Generate(CodeGenerationTests.Sample(SchemaMapperStorage.PostgreSql));
+            Assert.Contains("m_tableName = tableName ?? @\"\"\"Products\"\"\";", postgreSql);
+            Assert.Contains("@\"SELECT nextval('ProductSequence')\"", postgreSql);
+            Assert.Contains("WHERE (\"\"Code\"\" = @Code)", postgreSql);
+            Assert.Contains("LIMIT @PageSize OFFSET @Offset", postgreSql);
+            Assert.Contains("var setText = new StringBuilder(@\"revision = revision + 1\");" + Environment.NewLine + "                    setText.Append(@\", product_id = @ProductId\");", postgreSql);
+            Assert.Contains("WHERE (id = @Id) AND (available = @Old_Available) RETURNING id, revision, product_id, value, since\"", postgreSql);
         }
     }
 }

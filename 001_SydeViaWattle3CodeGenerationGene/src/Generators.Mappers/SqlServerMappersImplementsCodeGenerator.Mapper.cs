@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Data;
 using System.Linq;
 using System.Text;
 using SydeVia.Wattle3.CodeGeneration.Common;
@@ -140,6 +141,8 @@ namespace SydeVia.Wattle3.CodeGeneration.Generators.Mappers
                 WriteGetCountAsync(codeText, schemaMapper, codeTextTableNameAsInnerText, available.Column, available.DbColumn, fieldStorageAvailable,
                     identity.DbColumn, fieldStorageIdentity, identity.Parameter, null, "GetCountBy" + collection.Name + "Async", "GetCountBy" + collection.Name, "Получить количество записей " + description, parameters);
             }
+
+            new SqlServerMembersWriter(this, codeText, schemaMapper).WriteMembers();
 
             m_text.AppendLine("    }");
             m_text.AppendLine("");
@@ -517,5 +520,128 @@ namespace SydeVia.Wattle3.CodeGeneration.Generators.Mappers
         }
 
         #endregion Private: Methods
+
+        #region Nested types
+
+        /// <summary>
+        /// Запись членов маппера, не зависящих от хранилища, для SQL Server.
+        /// </summary>
+        private sealed class SqlServerMembersWriter : MapperMembersWriter
+        {
+            private readonly SqlServerMappersImplementsCodeGenerator m_generator;
+
+            public SqlServerMembersWriter(SqlServerMappersImplementsCodeGenerator generator, MapperCodeText codeText, SchemaMapper schemaMapper)
+                : base(
+                    codeText,
+                    schemaMapper,
+                    ToColumn(schemaMapper.IdentityField.Name, ((SchemaMapperIdentityFieldStorageSqlServer)schemaMapper.IdentityField.Storage).Name, ((SchemaMapperIdentityFieldStorageSqlServer)schemaMapper.IdentityField.Storage).Type),
+                    schemaMapper.RevisionField == null ? null : ToColumn(schemaMapper.RevisionField.Name, ((SchemaMapperRevisionFieldStorageSqlServer)schemaMapper.RevisionField.Storage).Name, ((SchemaMapperRevisionFieldStorageSqlServer)schemaMapper.RevisionField.Storage).Type),
+                    schemaMapper.AvailableField == null ? null : ToColumn(schemaMapper.AvailableField.Name, ((SchemaMapperAvailableFieldStorageSqlServer)schemaMapper.AvailableField.Storage).Name, ((SchemaMapperAvailableFieldStorageSqlServer)schemaMapper.AvailableField.Storage).Type))
+            {
+                m_generator = generator;
+                var sequenceName = ((SchemaMapperIdentityFieldStorageSqlServer)schemaMapper.IdentityField.Storage).SequenceName;
+                SequenceName = sequenceName != null ? CodeGeneratorHelpers.GetDbColumnName(SchemaMapperBuilder.BuildDbSequenceName(schemaMapper.Name, sequenceName)) : null;
+            }
+
+            private static Column ToColumn(string name, string storageName, SqlDbType type)
+            {
+                var names = GetColumnNames(name, storageName);
+                return new Column { Sql = names.DbColumn, Name = names.Column, Parameter = names.Parameter, DbType = CodeGeneratorHelpers.AsLiteral(type) };
+            }
+
+            protected override string SessionType => "ISqlServerMappersSession";
+
+            protected override string CommandType => "SqlCommand";
+
+            protected override string ReaderType => "SqlDataReader";
+
+            protected override string Int32DbType => "SqlDbType.Int";
+
+            protected override string CountText => "COUNT_BIG(*)";
+
+            protected override string PageText => " OFFSET @Offset ROWS FETCH NEXT @PageSize ROWS ONLY";
+
+            protected override string SequenceName { get; }
+
+            protected override string NextValueText => "NEXT VALUE FOR " + SequenceName;
+
+            protected override string NextValuesText => "SELECT NEXT VALUE FOR " + SequenceName + " FROM (SELECT TOP (@Count) 1 AS [Number] FROM sys.all_columns AS a CROSS JOIN sys.all_columns AS b) AS numbers";
+
+            protected override string CreateCommand(bool isAsync)
+            {
+                return isAsync ? "await typedSession.CreateCommandAsync(cancellationToken).ConfigureAwait(false)" : "typedSession.CreateCommand()";
+            }
+
+            protected override Column FieldColumn(SchemaMapperField field)
+            {
+                var storage = (SchemaMapperFieldStorageSqlServer)field.Storage;
+                return ToColumn(field.Name, storage.Name, storage.Type);
+            }
+
+            protected override void WriteFieldParameter(SchemaMapperField field, string valueCode)
+            {
+                WriteCommandParameter(m_codeText, field, valueCode, false);
+            }
+
+            protected override void WriteParameter(string name, string typeName, string dbType, string valueCode)
+            {
+                m_codeText.Line("command.Parameters.Add(\"" + name + "\", " + dbType + ").Value = " + valueCode + ";");
+            }
+
+            protected override void WriteReadResult()
+            {
+                var identity = GetColumnNames(m_schemaMapper.IdentityField.Name, ((SchemaMapperIdentityFieldStorageSqlServer)m_schemaMapper.IdentityField.Storage).Name);
+                var revisionStorage = (SchemaMapperRevisionFieldStorageSqlServer)m_schemaMapper.RevisionField?.Storage;
+                var revision = m_schemaMapper.RevisionField != null ? GetColumnNames(m_schemaMapper.RevisionField.Name, revisionStorage.Name).Column : null;
+                var indexNameIdentity = "index" + CodeGeneratorHelpers.AsPublicFieldName(m_schemaMapper.IdentityField.Name);
+                var indexNameRevision = m_schemaMapper.RevisionField != null ? "index" + CodeGeneratorHelpers.AsPublicFieldName(m_schemaMapper.RevisionField.Name) : null;
+                WriteColumnIndexes(m_codeText, m_schemaMapper, "var ", identity.Column, indexNameIdentity, revision, indexNameRevision);
+                WriteReadRecord(m_codeText, m_schemaMapper, indexNameIdentity, (SchemaMapperIdentityFieldStorageSqlServer)m_schemaMapper.IdentityField.Storage,
+                    indexNameRevision, revisionStorage, m_schemaMapper.DeleteMode == SchemaMapperDeleteMode.AllowSoft || m_schemaMapper.DeleteMode == SchemaMapperDeleteMode.Available);
+            }
+
+            protected override string UpdateText(string setText, string whereText, IEnumerable<string> columns)
+            {
+                return "UPDATE " + Table + " SET " + setText + " OUTPUT " + string.Join(", ", columns.Select(item => "INSERTED." + item)) + " WHERE " + whereText;
+            }
+
+            protected override void WriteBulkInsertBody(bool isAsync, IList<(Column Column, string TypeName, string ValueCode, SchemaMapperField Field, string Name)> columns)
+            {
+                m_codeText.Line("var table = new DataTable();");
+                foreach (var item in columns)
+                {
+                    var type = item.Field != null ? Nullable.GetUnderlyingType(item.Field.Type) ?? item.Field.Type : null;
+                    m_codeText.Line("table.Columns.Add(" + CodeGeneratorHelpers.AsLiteral(item.Column.Name) + ", typeof(" + (type != null ? CodeGeneratorHelpers.GetTypeName(type) : item.TypeName) + "));");
+                }
+
+                m_codeText
+                    .Line()
+                    .Line("foreach (var item in data)")
+                    .BeginScope()
+                    .Line("table.Rows.Add(" + string.Join(", ", columns.Select(item =>
+                        item.Field != null && (!item.Field.Type.IsValueType || Nullable.GetUnderlyingType(item.Field.Type) != null)
+                            ? "(object)" + item.ValueCode + " ?? DBNull.Value"
+                            : item.ValueCode)) + ");")
+                    .EndScope()
+                    .Line()
+                    .Line("using (var bulkCopy = new SqlBulkCopy(typedSession.Connection, SqlBulkCopyOptions.KeepIdentity, typedSession.Transaction))")
+                    .BeginScope()
+                    .Line("bulkCopy.DestinationTableName = m_tableName;")
+                    .Line("foreach (DataColumn column in table.Columns)")
+                    .BeginScope()
+                    .Line("bulkCopy.ColumnMappings.Add(column.ColumnName, column.ColumnName);")
+                    .EndScope()
+                    .Line()
+                    .Line(Call(isAsync, "bulkCopy.WriteToServer", "table") + ";")
+                    .EndScope();
+            }
+
+            protected override string DtoValue(string varNameDto, string fieldName, string fieldValueAccess = null)
+            {
+                return m_generator.GetDtoValueText(varNameDto, fieldName, fieldValueAccess);
+            }
+        }
+
+        #endregion Nested types
     }
 }

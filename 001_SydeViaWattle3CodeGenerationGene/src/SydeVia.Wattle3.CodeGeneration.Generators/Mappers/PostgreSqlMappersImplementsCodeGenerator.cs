@@ -323,6 +323,8 @@ namespace SydeVia.Wattle3.CodeGeneration.Generators.Mappers
                     null, "GetCountBy" + collection.Name + "Async", "GetCountBy" + collection.Name, "Получить количество записей " + description, parameters);
             }
 
+            new PostgreSqlMembersWriter(mct, schemaMapper).WriteMembers();
+
             m_text.AppendLine("    }");
             m_text.AppendLine("");
         }
@@ -403,5 +405,141 @@ namespace SydeVia.Wattle3.CodeGeneration.Generators.Mappers
         }
 
         #endregion Private: Methods
+
+        #region Nested types
+
+        /// <summary>
+        /// Запись членов маппера, не зависящих от хранилища, для PostgreSQL.
+        /// </summary>
+        private sealed class PostgreSqlMembersWriter : MapperMembersWriter
+        {
+            public PostgreSqlMembersWriter(MapperCodeText mct, SchemaMapper schemaMapper)
+                : base(
+                    mct,
+                    schemaMapper,
+                    ToColumn(new FieldNamesPoint(schemaMapper.IdentityField), ((SchemaMapperIdentityFieldStoragePostgreSql)schemaMapper.IdentityField.Storage).Type),
+                    schemaMapper.RevisionField == null ? null : ToColumn(new FieldNamesPoint(schemaMapper.RevisionField), ((SchemaMapperRevisionFieldStoragePostgreSql)schemaMapper.RevisionField.Storage).Type),
+                    schemaMapper.AvailableField == null ? null : ToColumn(new FieldNamesPoint(schemaMapper.AvailableField), ((SchemaMapperAvailableFieldStoragePostgreSql)schemaMapper.AvailableField.Storage).Type))
+            {
+                var storage = (SchemaMapperIdentityFieldStoragePostgreSql)schemaMapper.IdentityField.Storage;
+                SequenceName = storage.SequenceName != null
+                    ? CodeGeneratorHelpers.GetPostgreSqlTableName(SchemaMapperBuilder.BuildDbSequenceName(schemaMapper.Name, storage.SequenceName), storage.IsQuotedName)
+                    : null;
+            }
+
+            private static Column ToColumn(FieldNamesPoint point, NpgsqlTypes.NpgsqlDbType type)
+            {
+                return new Column { Sql = point.ColumnName, Name = point.UnescapedColumnName, Parameter = point.SqlParamName, DbType = CodeGeneratorHelpers.GetNpgsqlDbTypeTypeLiteral(type) };
+            }
+
+            protected override string SessionType => "IPostgreSqlMappersSession";
+
+            protected override string CommandType => "NpgsqlCommand";
+
+            protected override string ReaderType => "NpgsqlDataReader";
+
+            protected override string Int32DbType => "NpgsqlDbType.Integer";
+
+            protected override string CountText => "COUNT(*)";
+
+            protected override string PageText => " LIMIT @PageSize OFFSET @Offset";
+
+            protected override string SequenceName { get; }
+
+            protected override string NextValueText => "nextval('" + SequenceName + "')";
+
+            protected override string NextValuesText => "SELECT nextval('" + SequenceName + "') FROM generate_series(1, @Count)";
+
+            protected override string CreateCommand(bool isAsync)
+            {
+                return isAsync ? "await typedSession.CreateCommandAsync(false, cancellationToken).ConfigureAwait(false)" : "typedSession.CreateCommand(false)";
+            }
+
+            protected override Column FieldColumn(SchemaMapperField field)
+            {
+                return ToColumn(new FieldNamesPoint(field), ((SchemaMapperFieldStoragePostgreSql)field.Storage).Type);
+            }
+
+            protected override void WriteFieldParameter(SchemaMapperField field, string valueCode)
+            {
+                WriteCommandParameter(m_codeText, field, valueCode, valueCode, true);
+            }
+
+            protected override void WriteParameter(string name, string typeName, string dbType, string valueCode)
+            {
+                m_codeText.Line("command.Parameters.Add(new NpgsqlParameter<" + typeName + ">(\"" + name + "\", " + dbType + ") { TypedValue = " + valueCode + " });");
+            }
+
+            protected override void WriteReadResult()
+            {
+                var points = new[] { new FieldNamesPoint(m_schemaMapper.IdentityField) }
+                    .Concat(m_schemaMapper.RevisionField != null ? new[] { new FieldNamesPoint(m_schemaMapper.RevisionField) } : Array.Empty<FieldNamesPoint>())
+                    .Concat(m_schemaMapper.Fields.Select(field => new FieldNamesPoint(field)))
+                    .ToList();
+                m_codeText
+                    .Line("GetColumnIndexes(reader" + string.Concat(points.Select(point => ", out var " + point.IndexReaderName)) + ");")
+                    .Line("result = Read(reader" + string.Concat(points.Select(point => ", " + point.IndexReaderName)) + ");");
+                if (m_schemaMapper.RevisionField != null)
+                {
+                    m_codeText.Line("SeedRevision(result." + points[1].PublicFieldName + ");");
+                }
+            }
+
+            protected override string UpdateText(string setText, string whereText, System.Collections.Generic.IEnumerable<string> columns)
+            {
+                return "UPDATE " + Table + " SET " + setText + " WHERE " + whereText + " RETURNING " + string.Join(", ", columns);
+            }
+
+            protected override void WriteBulkInsertBody(bool isAsync, System.Collections.Generic.IList<(Column Column, string TypeName, string ValueCode, SchemaMapperField Field, string Name)> columns)
+            {
+                var copyText = Sql("COPY " + Table + " (" + string.Join(", ", columns.Select(item => item.Column.Sql)) + ") FROM STDIN (FORMAT BINARY)");
+                if (isAsync)
+                {
+                    m_codeText
+                        .Line("var importer = await typedSession.Connection.BeginBinaryImportAsync(" + copyText + ", cancellationToken).ConfigureAwait(false);", true)
+                        .Line("await using (importer.ConfigureAwait(false))");
+                }
+                else
+                {
+                    m_codeText.Line("using (var importer = typedSession.Connection.BeginBinaryImport(" + copyText + "))", true);
+                }
+
+                m_codeText
+                    .BeginScope()
+                    .Line("foreach (var item in data)")
+                    .OpenScopeLine(() =>
+                    {
+                        m_codeText.Line(Call(isAsync, "importer.StartRow") + ";");
+                        foreach (var item in columns)
+                        {
+                            var isNull = item.Field != null && (!item.Field.Type.IsValueType || Nullable.GetUnderlyingType(item.Field.Type) != null);
+                            var valueCode = item.Field != null && Nullable.GetUnderlyingType(item.Field.Type) != null ? item.ValueCode + ".Value" : item.ValueCode;
+                            var write = Call(isAsync, "importer.Write", valueCode + ", " + item.Column.DbType) + ";";
+                            if (isNull)
+                            {
+                                m_codeText
+                                    .Line("if (" + item.ValueCode + " == null)")
+                                    .OpenScopeLine(() => m_codeText.Line(Call(isAsync, "importer.WriteNull") + ";"))
+                                    .Line("else")
+                                    .OpenScopeLine(() => m_codeText.Line(write));
+                            }
+                            else
+                            {
+                                m_codeText.Line(write);
+                            }
+                        }
+                    })
+                    .Line()
+                    .Line(Call(isAsync, "importer.Complete") + ";")
+                    .EndScope();
+            }
+
+            protected override string DtoValue(string varNameDto, string fieldName, string fieldValueAccess = null)
+            {
+                return GetDtoValueText(varNameDto, fieldName, fieldValueAccess);
+            }
+        }
+
+        #endregion Nested types
     }
 }

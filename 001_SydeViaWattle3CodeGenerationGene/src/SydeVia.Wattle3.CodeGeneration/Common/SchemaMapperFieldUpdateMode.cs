@@ -16,7 +16,7 @@ namespace SydeVia.Wattle3.CodeGeneration.Common
         NeverUpdate,
 
         /// <summary>
-        /// Ключ обновления: входит в условие команды Update.
+        /// Ключевое поле: как NeverUpdate, не изменяется командой Update.
         /// </summary>
         Key,
     }
