@@ -50,6 +50,7 @@ namespace SydeVia.Wattle3.Tests
             Assert.Contains("@\"INSERT INTO \" + m_tableName + @\" ([Id], [Revision], [ClientId], [Number], [Amount], [Created]) VALUES (@Id, @Revision, @ClientId, @Number, @Amount, @Created)\"", sqlServer);
             Assert.Contains("@\"DELETE FROM \" + m_tableName + @\" WHERE ([Id] = @Id)\"", sqlServer);
             Assert.Contains("SET [Available] = @Available, [Revision] = [Revision] + 1 WHERE ([Id] = @Id) AND ([Available] = @Old_Available) AND ([Revision] = @Revision)", sqlServer);
+            Assert.Contains("schemaObjectFieldQuey.Order = false;" + Environment.NewLine + "                    schemaObjectFieldQuey.Where = true;", sqlServer);
 
             string postgreSql = new MappersImplementsCodeGenerator().Generate(CodeGenerationTests.Sample(SchemaMapperStorage.PostgreSql));
             Assert.Contains("m_tableName = tableName ?? @\"\"\"Products\"\"\";", postgreSql);
