@@ -62,6 +62,7 @@ namespace SydeVia.Wattle3.Tests
             Assert.Equal(new[] { typeof(string), typeof(int), typeof(Guid) }, types);
             var id = Guid.NewGuid();
             Assert.Equal(new object[] { "Ann", 7, id }, decode(new ClientKey { Name = "Ann", Number = 7, Id = id, Ignored = 1 }));
+            Assert.Equal(new[] { typeof(string), typeof(int), typeof(Guid), typeof(short) }, AlternativeKeyIndex.GetDecode<RegionalClientKey>().Value.Item1);
         }
 
         private static class CodesWithoutSeverity
@@ -94,7 +95,7 @@ namespace SydeVia.Wattle3.Tests
             public static readonly Guid Value = Guid.NewGuid();
         }
 
-        private sealed class ClientKey
+        private class ClientKey
         {
             [AlternativeKeyIndex(2)]
             public Guid Id;
@@ -106,6 +107,12 @@ namespace SydeVia.Wattle3.Tests
 
             [AlternativeKeyIndex(1)]
             public int Number { get; set; }
+        }
+
+        private sealed class RegionalClientKey : ClientKey
+        {
+            [AlternativeKeyIndex(3)]
+            public short Shard;
         }
     }
 }

@@ -46,6 +46,7 @@ namespace SydeVia.Wattle3.Tests
         {
             string sqlServer = new MappersImplementsCodeGenerator().Generate(CodeGenerationTests.Sample(SchemaMapperStorage.SqlServer));
             Assert.Contains("@\"SELECT NEXT VALUE FOR [ClientSequence]\"", sqlServer);
+            Assert.Contains("WHILE (SELECT COUNT(*) FROM @Ids) < @Count INSERT INTO @Ids ([Id]) VALUES (NEXT VALUE FOR [ClientSequence]); SELECT [Id] FROM @Ids ORDER BY [Number]\"", sqlServer);
             Assert.Contains("@\"SELECT MAX([Id]) FROM \" + m_tableName + @\"\"", sqlServer);
             Assert.Contains("@\"INSERT INTO \" + m_tableName + @\" ([Id], [Revision], [ClientId], [Number], [Amount], [Created]) VALUES (@Id, @Revision, @ClientId, @Number, @Amount, @Created)\"", sqlServer);
             Assert.Contains("@\"DELETE FROM \" + m_tableName + @\" WHERE ([Id] = @Id)\"", sqlServer);
@@ -59,6 +60,12 @@ namespace SydeVia.Wattle3.Tests
             Assert.Contains("LIMIT @PageSize OFFSET @Offset", postgreSql);
             Assert.Contains("var setText = new StringBuilder(@\"revision = revision + 1\");" + Environment.NewLine + "                    setText.Append(@\", product_id = @ProductId\");", postgreSql);
             Assert.Contains("WHERE (id = @Id) AND (available = @Old_Available) RETURNING id, revision, product_id, value, since\"", postgreSql);
+            Assert.Contains("AND (Revision = @Revision) RETURNING Id, Revision, \"\"Code\"\", Title, Weight, Available\"", postgreSql);
+            Assert.Contains("SeedRevision(result.Revision);" + Environment.NewLine + "                        result.Available = reader.GetBoolean(reader.GetOrdinal(@\"Available\"));", postgreSql);
+
+            SchemaMappers availableMode = CodeGenerationTests.Sample(SchemaMapperStorage.SqlServer);
+            availableMode.Mappers[0].DeleteMode = SchemaMapperDeleteMode.Available;
+            Assert.Contains("OUTPUT INSERTED.[Id], INSERTED.[Revision], INSERTED.[Name], INSERTED.[Email], INSERTED.[CityId], INSERTED.[Born], INSERTED.[Available] WHERE", new MappersImplementsCodeGenerator().Generate(availableMode));
         }
     }
 }

@@ -565,7 +565,7 @@ namespace SydeVia.Wattle3.CodeGeneration.Generators.Mappers
 
             protected override string NextValueText => "NEXT VALUE FOR " + SequenceName;
 
-            protected override string NextValuesText => "SELECT NEXT VALUE FOR " + SequenceName + " FROM (SELECT TOP (@Count) 1 AS [Number] FROM sys.all_columns AS a CROSS JOIN sys.all_columns AS b) AS numbers";
+            protected override string NextValuesText => "SET NOCOUNT ON; DECLARE @Ids TABLE ([Number] int IDENTITY(1, 1) NOT NULL, [Id] bigint NOT NULL); WHILE (SELECT COUNT(*) FROM @Ids) < @Count INSERT INTO @Ids ([Id]) VALUES (NEXT VALUE FOR " + SequenceName + "); SELECT [Id] FROM @Ids ORDER BY [Number]";
 
             protected override string CreateCommand(bool isAsync)
             {

@@ -9,9 +9,9 @@ namespace SydeVia.Wattle3.Primitives
     public static class TypeExtensions
     {
         /// <summary>
-        /// Флаги по умолчанию: открытые члены экземпляра самого типа.
+        /// Флаги по умолчанию: открытые члены экземпляра, включая унаследованные.
         /// </summary>
-        private const BindingFlags DefaultBindingFlags = BindingFlags.Public | BindingFlags.Instance | BindingFlags.DeclaredOnly;
+        private const BindingFlags DefaultBindingFlags = BindingFlags.Public | BindingFlags.Instance;
 
         /// <summary>
         /// Открытые свойства экземпляра.

@@ -441,6 +441,11 @@ namespace SydeVia.Wattle3.CodeGeneration.Generators.Mappers
             }
         }
 
+        private void WriteReadAvailable()
+        {
+            m_codeText.Line("result." + CodeGeneratorHelpers.AsPublicFieldName(m_schemaMapper.AvailableField.Name) + " = reader.GetBoolean(reader.GetOrdinal(" + CodeGeneratorHelpers.AsLiteral(m_available.Name) + "));");
+        }
+
         private void WriteNotFound()
         {
             m_codeText.Line("throw new DBConcurrencyException($\"Запись '{data.Id}' маппера '" + m_schemaMapper.Name + "' не найдена или изменена.\");");
@@ -554,7 +559,7 @@ namespace SydeVia.Wattle3.CodeGeneration.Generators.Mappers
                     WriteReadResult();
                     if (m_available != null)
                     {
-                        m_codeText.Line("result." + CodeGeneratorHelpers.AsPublicFieldName(m_schemaMapper.AvailableField.Name) + " = reader.GetBoolean(reader.GetOrdinal(" + CodeGeneratorHelpers.AsLiteral(m_available.Name) + "));");
+                        WriteReadAvailable();
                     }
 
                     m_codeText
@@ -569,6 +574,7 @@ namespace SydeVia.Wattle3.CodeGeneration.Generators.Mappers
         private void WriteUpdate(bool isAsync)
         {
             var isVersion = m_schemaMapper.RevisionField.IsVersion;
+            var isAvailableMode = m_schemaMapper.DeleteMode == SchemaMapperDeleteMode.Available;
             WriteCommandMethod("Update", isAsync, isAsync ? "ValueTask<IMapperDto>" : m_actualTypeName,
                 "Обновить запись." + (m_isHidden ? Environment.NewLine + "ВАЖНО : Обновление не учитывает скрытые записи." : ""),
                 "Возвращает актуальное состояние записи.",
@@ -577,7 +583,7 @@ namespace SydeVia.Wattle3.CodeGeneration.Generators.Mappers
                 {
                     m_codeText.Line("var setText = new StringBuilder(" + CodeGeneratorHelpers.AsLiteral(m_revision.Sql + " = " + m_revision.Sql + " + 1") + ");");
                     var updated = new List<(string Sql, string Parameter, Action<string> Write, string Name)>();
-                    if (m_schemaMapper.DeleteMode == SchemaMapperDeleteMode.Available)
+                    if (isAvailableMode)
                     {
                         updated.Add((m_available.Sql, m_available.Parameter, value => WriteParameter(m_available.Parameter, "bool", m_available.DbType, value), m_schemaMapper.AvailableField.Name));
                     }
@@ -604,7 +610,7 @@ namespace SydeVia.Wattle3.CodeGeneration.Generators.Mappers
                     }
 
                     var whereText = WhereIdentity(true) + (isVersion ? " AND (" + m_revision.Sql + " = " + m_revision.Parameter + ")" : "");
-                    m_codeText.Line("command.CommandText = " + Sql(UpdateText(SetText, whereText, SelectColumns(false))) + ";", true);
+                    m_codeText.Line("command.CommandText = " + Sql(UpdateText(SetText, whereText, SelectColumns(isAvailableMode))) + ";", true);
                     WriteParameter(m_identity.Parameter, "long", m_identity.DbType, "data.Id");
                     if (isVersion)
                     {
@@ -624,6 +630,11 @@ namespace SydeVia.Wattle3.CodeGeneration.Generators.Mappers
                         .Line()
                         .Line(m_actualTypeName + " result;");
                     WriteReadResult();
+                    if (isAvailableMode)
+                    {
+                        WriteReadAvailable();
+                    }
+
                     if (m_schemaMapper.IsCached)
                     {
                         m_codeText.Line("AddActualState(typedSession, result);");
