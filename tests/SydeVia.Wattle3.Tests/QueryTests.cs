@@ -33,6 +33,9 @@ namespace SydeVia.Wattle3.Tests
             Assert.Equal(
                 "WHERE ((Age BETWEEN 18 AND 65) AND ((Name NOT LIKE \"A%\") OR ((Letter IN ('\\u78', '\\u79')) AND (Born IS NOT NULL))))" + Environment.NewLine + "ORDER Name ASC, Age DESC",
                 query.ToQueryText(Client));
+            Assert.Equal(
+                "WHERE ((Born IS NULL) AND ((Age BETWEEN 1 AND 2) OR ((Name NOT LIKE \"A%\") AND (Letter IN ('\\u78')))))",
+                Parse("WHERE Born IS NULL AND Age BETWEEN 1 AND 2 OR Name NOT LIKE \"A%\" AND Letter IN ('x')").ToQueryText(Client));
         }
 
         [Fact]
@@ -65,6 +68,12 @@ namespace SydeVia.Wattle3.Tests
             Assert.Throws<InvalidOperationException>(() => Parse("WHERE (Name = \"\\q\")"));
             Assert.Throws<InvalidOperationException>(() => Parse("WHERE (Born = #DATETIME[2020-13-40])"));
             Assert.Throws<InvalidOperationException>(() => Parse("WHERE (Born = #WHEN[2020-01-01])"));
+
+            Assert.Equal("WHERE ((Name = \"\U0001F600\") AND (Age = 4294967295))", Parse("WHERE ((Name = \"\\u1F600\") AND (Age = 0xFFFFFFFF))").ToQueryText(Client));
+            Assert.Throws<InvalidOperationException>(() => Parse("WHERE (Name = \"\\uD800\")"));
+            Assert.Throws<InvalidOperationException>(() => Parse("WHERE (Letter = '\\uD800')"));
+            Assert.Throws<InvalidOperationException>(() => Parse("WHERE (Letter = '\\u1F600')"));
+            Assert.Throws<InvalidOperationException>(() => Parse("WHERE (Age = 0xFFFFFFFFFFFFFFFF)"));
         }
 
         [Fact]

@@ -230,11 +230,12 @@ namespace SydeVia.Wattle3.Common.Queries
 		/// <summary>
 		/// Парсит выражение оператора предиката запроса.
 		/// </summary>
+		/// <param name="left">Уже прочитанный левый операнд (предикат IS, BETWEEN, IN, LIKE), после которого цепочка операторов продолжается.</param>
 		/// <returns>Выражение оператора предиката запроса.</returns>
 		[MethodImpl(MethodImplOptions.AggressiveInlining)]
-		private QueryExpression ParseExpressionOperator()
+		private QueryExpression ParseExpressionOperator(QueryExpression left = null)
 		{
-			QueryExpression left = ParseExpressionTerminal();
+			left = left ?? ParseExpressionTerminal();
 			QueryLexer.TokenInfo token = PeekToken();
 			if (token.Token == QueryLexer.Tokens.ArithmeticOperatorMultiplication)
 			{
@@ -340,7 +341,7 @@ namespace SydeVia.Wattle3.Common.Queries
 				{
 					ValidateExpectedToken(token, QueryLexer.Tokens.KeywordNull);
 				}
-				return new QueryExpressionPredicateIs(left, isNot);
+				return ParseExpressionOperator(new QueryExpressionPredicateIs(left, isNot));
 			}
 			if (token.Token == QueryLexer.Tokens.KeywordNot)
 			{
@@ -352,7 +353,7 @@ namespace SydeVia.Wattle3.Common.Queries
 					token = GetToken();
 					ValidateExpectedToken(token, QueryLexer.Tokens.KeywordAnd);
 					QueryExpression expressionUpperBound = ParseExpressionTerminal();
-					return new QueryExpressionLogicalOperatorBetween(left, useNot: true, expressionLowerBound, expressionUpperBound);
+					return ParseExpressionOperator(new QueryExpressionLogicalOperatorBetween(left, useNot: true, expressionLowerBound, expressionUpperBound));
 				}
 				if (token.Token == QueryLexer.Tokens.KeywordIn)
 				{
@@ -373,7 +374,7 @@ namespace SydeVia.Wattle3.Common.Queries
 							ThrowsHelper.ThrowInvalidOperationException($"Строка '{token.Line + 1}', Колонка (начало) '{token.StartIndex + 1}', Колонка (конец) '{token.EndIndex + 1}': Неожиданный элемент '{token.Text}' ({token.Token}).");
 						}
 					}
-					return new QueryExpressionLogicalOperatorIn(left, useNot: true, expressionParams);
+					return ParseExpressionOperator(new QueryExpressionLogicalOperatorIn(left, useNot: true, expressionParams));
 				}
 				if (token.Token == QueryLexer.Tokens.KeywordLike)
 				{
@@ -383,9 +384,9 @@ namespace SydeVia.Wattle3.Common.Queries
 					{
 						GetToken();
 						QueryExpression expressionEscape2 = ParseExpressionTerminal();
-						return new QueryExpressionLogicalOperatorLike(left, useNot: true, expressionPattern, expressionEscape2);
+						return ParseExpressionOperator(new QueryExpressionLogicalOperatorLike(left, useNot: true, expressionPattern, expressionEscape2));
 					}
-					return new QueryExpressionLogicalOperatorLike(left, useNot: true, expressionPattern, null);
+					return ParseExpressionOperator(new QueryExpressionLogicalOperatorLike(left, useNot: true, expressionPattern, null));
 				}
 				ThrowsHelper.ThrowInvalidOperationException($"Строка '{token.Line + 1}', Колонка (начало) '{token.StartIndex + 1}', Колонка (конец) '{token.EndIndex + 1}': Неожиданный элемент '{token.Text}' ({token.Token}).");
 			}
@@ -409,7 +410,7 @@ namespace SydeVia.Wattle3.Common.Queries
 						ThrowsHelper.ThrowInvalidOperationException($"Строка '{token.Line + 1}', Колонка (начало) '{token.StartIndex + 1}', Колонка (конец) '{token.EndIndex + 1}': Неожиданный элемент '{token.Text}' ({token.Token}).");
 					}
 				}
-				return new QueryExpressionLogicalOperatorIn(left, useNot: false, expressionParams);
+				return ParseExpressionOperator(new QueryExpressionLogicalOperatorIn(left, useNot: false, expressionParams));
 			}
 			if (token.Token == QueryLexer.Tokens.KeywordBetween)
 			{
@@ -418,7 +419,7 @@ namespace SydeVia.Wattle3.Common.Queries
 				token = GetToken();
 				ValidateExpectedToken(token, QueryLexer.Tokens.KeywordAnd);
 				QueryExpression expressionUpperBound2 = ParseExpressionTerminal();
-				return new QueryExpressionLogicalOperatorBetween(left, useNot: false, expressionLowerBound2, expressionUpperBound2);
+				return ParseExpressionOperator(new QueryExpressionLogicalOperatorBetween(left, useNot: false, expressionLowerBound2, expressionUpperBound2));
 			}
 			if (token.Token == QueryLexer.Tokens.KeywordLike)
 			{
@@ -429,9 +430,9 @@ namespace SydeVia.Wattle3.Common.Queries
 				{
 					GetToken();
 					QueryExpression expressionEscape = ParseExpressionTerminal();
-					return new QueryExpressionLogicalOperatorLike(left, useNot: false, expressionPattern2, expressionEscape);
+					return ParseExpressionOperator(new QueryExpressionLogicalOperatorLike(left, useNot: false, expressionPattern2, expressionEscape));
 				}
-				return new QueryExpressionLogicalOperatorLike(left, useNot: false, expressionPattern2, null);
+				return ParseExpressionOperator(new QueryExpressionLogicalOperatorLike(left, useNot: false, expressionPattern2, null));
 			}
 			return left;
 		}

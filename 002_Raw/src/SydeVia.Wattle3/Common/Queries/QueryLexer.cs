@@ -620,14 +620,15 @@ namespace SydeVia.Wattle3.Common.Queries
 								sb2.ToString(),
 								NumberStyles.HexNumber,
 								CultureInfo.InvariantCulture,
-								out var unicodeValue))
+								out var unicodeValue) || !Rune.IsValid(unicodeValue))
 							{
 								token = NewUnexpectedSysmbols();
 								return true;
 							}
 
 							var unicodeText = Char.ConvertFromUtf32(unicodeValue);
-							m_symbol = unicodeText[0];
+							sb.Append(unicodeText, 0, unicodeText.Length - 1);
+							m_symbol = unicodeText[unicodeText.Length - 1];
 							MoveBack();
 						}
 						else if (EscapedStringChars.TryGetValue(m_symbol, out var escaped))
@@ -743,7 +744,7 @@ namespace SydeVia.Wattle3.Common.Queries
 							sb.ToString(),
 							NumberStyles.HexNumber,
 							CultureInfo.InvariantCulture,
-							out var unicodeValue))
+							out var unicodeValue) || !Rune.IsValid(unicodeValue) || unicodeValue > Char.MaxValue)
 						{
 							token = NewUnexpectedSysmbols();
 							return true;
@@ -1084,13 +1085,13 @@ namespace SydeVia.Wattle3.Common.Queries
 				if (Int64.TryParse(
 					textHex, NumberStyles.HexNumber, 
 					CultureInfo.InvariantCulture, 
-					out var numberInt64))
+					out var numberInt64) && numberInt64 >= 0)
 				{
 					if (Int32.TryParse(
 						textHex,
 						NumberStyles.HexNumber,
 						CultureInfo.InvariantCulture,
-						out var numberInt32))
+						out var numberInt32) && numberInt32 >= 0)
 					{
 						token = new TokenInfo(
 							Tokens.Constant,
