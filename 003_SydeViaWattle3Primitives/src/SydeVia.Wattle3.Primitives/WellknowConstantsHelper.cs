@@ -84,9 +84,9 @@ namespace SydeVia.Wattle3.Primitives
                 ThrowsHelper.ThrowArgumentNullException(nameof(type));
             }
 
-            Dictionary<TValue, string> displayNames = new Dictionary<TValue, string>();
-            CollectRemarks(displayNames, type);
-            return displayNames;
+            Dictionary<TValue, string> remarks = new Dictionary<TValue, string>();
+            CollectRemarks(remarks, type);
+            return remarks;
         }
 
         /// <summary>
@@ -129,8 +129,8 @@ namespace SydeVia.Wattle3.Primitives
                             $"Такое значение уже существует '{key}' ({type.AssemblyQualifiedName}) [{fieldInfo.Name}].");
                     }
 
-                    RemarkAttribute descriptionAttribute = fieldInfo.GetCustomAttribute<RemarkAttribute>();
-                    displayNames.Add(key, descriptionAttribute.Remark);
+                    RemarkAttribute remarkAttribute = fieldInfo.GetCustomAttribute<RemarkAttribute>();
+                    displayNames.Add(key, remarkAttribute.Remark);
                 }
             }
         }
