@@ -22,7 +22,7 @@ namespace SydeVia.Wattle3.Common.Interfaces
         /// Constructor.
         /// </summary>
         /// <param name="slotIndex">Индекс.</param>
-        /// <param name="сountAddedItems">Общее количество добавленных сообщений.</param>
+        /// <param name="countAddedItems">Общее количество добавленных сообщений.</param>
         /// <param name="countRemovedItems">Общее количество исключённых сообщений.</param>
         /// <param name="countProcessingErrors">Общее количество ошибок обработки сообщений.</param>
         /// <param name="countProcessedItems">Общее количество обработанных сообщений.</param>
@@ -32,7 +32,7 @@ namespace SydeVia.Wattle3.Common.Interfaces
         [MethodImpl(MethodImplOptions.AggressiveInlining)]
         public SlotsQueueProcessorSlotStatistics(
             byte slotIndex,
-            long сountAddedItems,
+            long countAddedItems,
             long countRemovedItems,
             long countProcessingErrors,
             long countProcessedItems,
@@ -41,7 +41,7 @@ namespace SydeVia.Wattle3.Common.Interfaces
             TimeStatistics itemProcessingTimePoisoned)
         {
             this.SlotIndex = slotIndex;
-            this.CountAddedItems = сountAddedItems;
+            this.CountAddedItems = countAddedItems;
             this.CountRemovedItems = countRemovedItems;
             this.CountProcessingErrors = countProcessingErrors;
             this.CountProcessedItems = countProcessedItems;
