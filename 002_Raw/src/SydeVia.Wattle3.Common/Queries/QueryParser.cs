@@ -246,86 +246,86 @@ namespace SydeVia.Wattle3.Common.Queries
 			if (token.Token == QueryLexer.Tokens.ArithmeticOperatorDivision)
 			{
 				GetToken();
-				QueryExpression right2 = ParseExpressionOperator();
-				return QueryExpressionBinary.NewArithmeticOperatorDivision(left, right2);
+				QueryExpression right = ParseExpressionOperator();
+				return QueryExpressionBinary.NewArithmeticOperatorDivision(left, right);
 			}
 			if (token.Token == QueryLexer.Tokens.ArithmeticOperatorAddition)
 			{
 				GetToken();
-				QueryExpression right3 = ParseExpressionOperator();
-				return QueryExpressionBinary.NewArithmeticOperatorAddition(left, right3);
+				QueryExpression right = ParseExpressionOperator();
+				return QueryExpressionBinary.NewArithmeticOperatorAddition(left, right);
 			}
 			if (token.Token == QueryLexer.Tokens.ArithmeticOperatorSubtraction)
 			{
 				GetToken();
-				QueryExpression right4 = ParseExpressionOperator();
-				return QueryExpressionBinary.NewArithmeticOperatorSubtraction(left, right4);
+				QueryExpression right = ParseExpressionOperator();
+				return QueryExpressionBinary.NewArithmeticOperatorSubtraction(left, right);
 			}
 			if (token.Token == QueryLexer.Tokens.ArithmeticOperatorModulo)
 			{
 				GetToken();
-				QueryExpression right5 = ParseExpressionOperator();
-				return QueryExpressionBinary.NewArithmeticOperatorModulo(left, right5);
+				QueryExpression right = ParseExpressionOperator();
+				return QueryExpressionBinary.NewArithmeticOperatorModulo(left, right);
 			}
 			if (token.Token == QueryLexer.Tokens.BitwiseOperatorAnd)
 			{
 				GetToken();
-				QueryExpression right6 = ParseExpressionOperator();
-				return QueryExpressionBinary.NewBitwiseOperatorAnd(left, right6);
+				QueryExpression right = ParseExpressionOperator();
+				return QueryExpressionBinary.NewBitwiseOperatorAnd(left, right);
 			}
 			if (token.Token == QueryLexer.Tokens.BitwiseOperatorOr)
 			{
 				GetToken();
-				QueryExpression right7 = ParseExpressionOperator();
-				return QueryExpressionBinary.NewBitwiseOperatorOr(left, right7);
+				QueryExpression right = ParseExpressionOperator();
+				return QueryExpressionBinary.NewBitwiseOperatorOr(left, right);
 			}
 			if (token.Token == QueryLexer.Tokens.ComparisonOperatorEqual)
 			{
 				GetToken();
-				QueryExpression right8 = ParseExpressionOperator();
-				return QueryExpressionBinary.NewComparisonOperatorEqual(left, right8);
+				QueryExpression right = ParseExpressionOperator();
+				return QueryExpressionBinary.NewComparisonOperatorEqual(left, right);
 			}
 			if (token.Token == QueryLexer.Tokens.ComparisonOperatorGreaterThan)
 			{
 				GetToken();
-				QueryExpression right9 = ParseExpressionOperator();
-				return QueryExpressionBinary.NewComparisonOperatorGreaterThan(left, right9);
+				QueryExpression right = ParseExpressionOperator();
+				return QueryExpressionBinary.NewComparisonOperatorGreaterThan(left, right);
 			}
 			if (token.Token == QueryLexer.Tokens.ComparisonOperatorLessThan)
 			{
 				GetToken();
-				QueryExpression right10 = ParseExpressionOperator();
-				return QueryExpressionBinary.NewComparisonOperatorLessThan(left, right10);
+				QueryExpression right = ParseExpressionOperator();
+				return QueryExpressionBinary.NewComparisonOperatorLessThan(left, right);
 			}
 			if (token.Token == QueryLexer.Tokens.ComparisonOperatorGreaterThanOrEqual)
 			{
 				GetToken();
-				QueryExpression right11 = ParseExpressionOperator();
-				return QueryExpressionBinary.NewComparisonOperatorGreaterThanOrEqual(left, right11);
+				QueryExpression right = ParseExpressionOperator();
+				return QueryExpressionBinary.NewComparisonOperatorGreaterThanOrEqual(left, right);
 			}
 			if (token.Token == QueryLexer.Tokens.ComparisonOperatorLessThanOrEqual)
 			{
 				GetToken();
-				QueryExpression right12 = ParseExpressionOperator();
-				return QueryExpressionBinary.NewComparisonOperatorLessThanOrEqual(left, right12);
+				QueryExpression right = ParseExpressionOperator();
+				return QueryExpressionBinary.NewComparisonOperatorLessThanOrEqual(left, right);
 			}
 			if (token.Token == QueryLexer.Tokens.ComparisonOperatorNotEqual)
 			{
 				GetToken();
-				QueryExpression right13 = ParseExpressionOperator();
-				return QueryExpressionBinary.NewComparisonOperatorNotEqual(left, right13);
+				QueryExpression right = ParseExpressionOperator();
+				return QueryExpressionBinary.NewComparisonOperatorNotEqual(left, right);
 			}
 			if (token.Token == QueryLexer.Tokens.KeywordAnd)
 			{
 				GetToken();
-				QueryExpression right14 = ParseExpressionOperator();
-				return QueryExpressionBinary.NewLogicalOperatorAnd(left, right14);
+				QueryExpression right = ParseExpressionOperator();
+				return QueryExpressionBinary.NewLogicalOperatorAnd(left, right);
 			}
 			if (token.Token == QueryLexer.Tokens.KeywordOr)
 			{
 				GetToken();
-				QueryExpression right15 = ParseExpressionOperator();
-				return QueryExpressionBinary.NewLogicalOperatorOr(left, right15);
+				QueryExpression right = ParseExpressionOperator();
+				return QueryExpressionBinary.NewLogicalOperatorOr(left, right);
 			}
 			if (token.Token == QueryLexer.Tokens.KeywordIs)
 			{
@@ -383,8 +383,8 @@ namespace SydeVia.Wattle3.Common.Queries
 					if (token.Token == QueryLexer.Tokens.KeywordEscape)
 					{
 						GetToken();
-						QueryExpression expressionEscape2 = ParseExpressionTerminal();
-						return ParseExpressionOperator(new QueryExpressionLogicalOperatorLike(left, useNot: true, expressionPattern, expressionEscape2));
+						QueryExpression expressionEscape = ParseExpressionTerminal();
+						return ParseExpressionOperator(new QueryExpressionLogicalOperatorLike(left, useNot: true, expressionPattern, expressionEscape));
 					}
 					return ParseExpressionOperator(new QueryExpressionLogicalOperatorLike(left, useNot: true, expressionPattern, null));
 				}
@@ -398,8 +398,8 @@ namespace SydeVia.Wattle3.Common.Queries
 				List<QueryExpression> expressionParams = new List<QueryExpression>();
 				while (true)
 				{
-					QueryExpression item2 = ParseExpressionTerminal();
-					expressionParams.Add(item2);
+					QueryExpression item = ParseExpressionTerminal();
+					expressionParams.Add(item);
 					token = GetToken();
 					if (token.Token == QueryLexer.Tokens.CloseBracket)
 					{
@@ -415,24 +415,24 @@ namespace SydeVia.Wattle3.Common.Queries
 			if (token.Token == QueryLexer.Tokens.KeywordBetween)
 			{
 				GetToken();
-				QueryExpression expressionLowerBound2 = ParseExpressionTerminal();
+				QueryExpression expressionLowerBound = ParseExpressionTerminal();
 				token = GetToken();
 				ValidateExpectedToken(token, QueryLexer.Tokens.KeywordAnd);
-				QueryExpression expressionUpperBound2 = ParseExpressionTerminal();
-				return ParseExpressionOperator(new QueryExpressionLogicalOperatorBetween(left, useNot: false, expressionLowerBound2, expressionUpperBound2));
+				QueryExpression expressionUpperBound = ParseExpressionTerminal();
+				return ParseExpressionOperator(new QueryExpressionLogicalOperatorBetween(left, useNot: false, expressionLowerBound, expressionUpperBound));
 			}
 			if (token.Token == QueryLexer.Tokens.KeywordLike)
 			{
 				GetToken();
-				QueryExpression expressionPattern2 = ParseExpressionTerminal();
+				QueryExpression expressionPattern = ParseExpressionTerminal();
 				token = PeekToken();
 				if (token.Token == QueryLexer.Tokens.KeywordEscape)
 				{
 					GetToken();
 					QueryExpression expressionEscape = ParseExpressionTerminal();
-					return ParseExpressionOperator(new QueryExpressionLogicalOperatorLike(left, useNot: false, expressionPattern2, expressionEscape));
+					return ParseExpressionOperator(new QueryExpressionLogicalOperatorLike(left, useNot: false, expressionPattern, expressionEscape));
 				}
-				return ParseExpressionOperator(new QueryExpressionLogicalOperatorLike(left, useNot: false, expressionPattern2, null));
+				return ParseExpressionOperator(new QueryExpressionLogicalOperatorLike(left, useNot: false, expressionPattern, null));
 			}
 			return left;
 		}
