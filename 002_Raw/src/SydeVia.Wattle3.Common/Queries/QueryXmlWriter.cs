@@ -322,10 +322,10 @@ namespace SydeVia.Wattle3.Common.Queries
 				}
 				else if (expressionConstant.ConstantType == QueryConstantTypes.Int16)
 				{
-					QueryExpressionConstant<short> expressionValueInt64 = (QueryExpressionConstant<short>)expressionConstant;
+					QueryExpressionConstant<short> expressionValueInt16 = (QueryExpressionConstant<short>)expressionConstant;
 					XElement nodeValue = new XElement(Nodes.Value);
 					element.Add(nodeValue);
-					nodeValue.Value = expressionValueInt64.Value.ToString(CultureInfo.InvariantCulture);
+					nodeValue.Value = expressionValueInt16.Value.ToString(CultureInfo.InvariantCulture);
 				}
 				else if (expressionConstant.ConstantType == QueryConstantTypes.Byte)
 				{
@@ -402,7 +402,7 @@ namespace SydeVia.Wattle3.Common.Queries
 				}
 				else if (expressionBuiltInFunctionCall.FunctionType == QueryBuiltInFunctionTypes.Getdate)
 				{
-					QueryExpressionBuiltInFunctionCallGetdate expressionGetdate = (QueryExpressionBuiltInFunctionCallGetdate)expressionBuiltInFunctionCall;
+					// У GETDATE нет аргументов.
 				}
 				else if (expressionBuiltInFunctionCall.FunctionType == QueryBuiltInFunctionTypes.Datepart)
 				{
