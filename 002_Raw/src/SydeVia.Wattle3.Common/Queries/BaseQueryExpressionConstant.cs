@@ -94,8 +94,8 @@ namespace SydeVia.Wattle3.Common.Queries
 			}
 			if (ConstantType == QueryConstantTypes.Binary)
 			{
-				string sb = ((byte[])GetValue()).Aggregate("", (current, item) => current + item.ToString("X2"));
-				return "#BINARY[" + sb + "]";
+				string hex = ((byte[])GetValue()).Aggregate("", (current, item) => current + item.ToString("X2"));
+				return "#BINARY[" + hex + "]";
 			}
 			if (ConstantType == QueryConstantTypes.Datetime)
 			{

@@ -86,7 +86,7 @@ namespace SydeVia.Wattle3.Common.Queries
 				fieldNames.Add(field.Id, field.Name);
 			}
 			return ToQueryText(
-				(IDictionary<Guid, string>)fieldNames, 
+				fieldNames, 
 				parameterNames ?? new Dictionary<Guid, string>()
 				);
 		}

@@ -420,7 +420,7 @@ namespace SydeVia.Wattle3.Common.Queries
 			
 			query = query.DefineParameters(m_parameterValues);
 			
-			queryDsl = query.ToQueryText(m_schemaObjectQuey, (IDictionary<Guid, string>)null);
+			queryDsl = query.ToQueryText(m_schemaObjectQuey, null);
 
 			return queryXmlWriter.Write(query);
 		}
@@ -435,11 +435,6 @@ namespace SydeVia.Wattle3.Common.Queries
 			{
 				ThrowsHelper.ThrowArgumentNullException(nameof(schema));
 				return null;
-			}
-
-			if (query == null)
-			{
-				ThrowsHelper.ThrowArgumentNullException(nameof(query));
 			}
 
 			if (query == null)

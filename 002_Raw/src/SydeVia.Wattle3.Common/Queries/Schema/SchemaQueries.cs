@@ -68,8 +68,7 @@ namespace SydeVia.Wattle3.Common.Queries.Schema
                 xDoc.Save(stream, SaveOptions.None);
             }
 
-            var result = sb.ToString();
-            return result;
+            return sb.ToString();
         }
 
         /// <summary>
