@@ -12,7 +12,7 @@ using NpgsqlTypes;
 using SydeVia.Wattle3.CodeGeneration.Common;
 using SydeVia.Wattle3.CodeGeneration.Generators;
 using SydeVia.Wattle3.CodeGeneration.Generators.Mappers;
-using SydeVia.Wattle3.CodeGeneration.Generators.Schem;
+using SydeVia.Wattle3.CodeGeneration.Generators.Schema;
 using Xunit;
 
 namespace SydeVia.Wattle3.Tests

@@ -2,7 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using SydeVia.Wattle3.CodeGeneration.Generators.Mappers;
-using SydeVia.Wattle3.CodeGeneration.Generators.Schem;
+using SydeVia.Wattle3.CodeGeneration.Generators.Schema;
 
 // Запуск кодогенератора мапперов: модель XML -> файлы сгенерированного кода.
 if (args.Length != 2)

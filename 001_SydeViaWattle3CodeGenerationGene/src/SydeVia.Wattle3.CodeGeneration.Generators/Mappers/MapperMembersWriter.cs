@@ -3,7 +3,7 @@ using System.Collections.Generic;
 using System.Globalization;
 using System.Linq;
 using SydeVia.Wattle3.CodeGeneration.Common;
-using SydeVia.Wattle3.CodeGeneration.Generators.Schem;
+using SydeVia.Wattle3.CodeGeneration.Generators.Schema;
 
 namespace SydeVia.Wattle3.CodeGeneration.Generators.Mappers
 {

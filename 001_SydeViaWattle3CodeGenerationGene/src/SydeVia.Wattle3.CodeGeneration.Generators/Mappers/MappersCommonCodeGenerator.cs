@@ -1,7 +1,7 @@
 using System;
 using System.Linq;
 using System.Text;
-using SydeVia.Wattle3.CodeGeneration.Generators.Schem;
+using SydeVia.Wattle3.CodeGeneration.Generators.Schema;
 using SydeVia.Wattle3.Common.Queries;
 
 namespace SydeVia.Wattle3.CodeGeneration.Generators.Mappers

@@ -1,6 +1,6 @@
 using System;
 using SydeVia.Wattle3.CodeGeneration.Common;
-using SydeVia.Wattle3.CodeGeneration.Generators.Schem;
+using SydeVia.Wattle3.CodeGeneration.Generators.Schema;
 
 namespace SydeVia.Wattle3.CodeGeneration.Generators.Mappers
 {

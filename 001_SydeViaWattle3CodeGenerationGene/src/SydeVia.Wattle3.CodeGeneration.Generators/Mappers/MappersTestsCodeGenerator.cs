@@ -1,6 +1,6 @@
 using System;
 using System.Runtime.CompilerServices;
-using SydeVia.Wattle3.CodeGeneration.Generators.Schem;
+using SydeVia.Wattle3.CodeGeneration.Generators.Schema;
 
 namespace SydeVia.Wattle3.CodeGeneration.Generators.Mappers
 {

@@ -5,7 +5,7 @@ using System.Text;
 using JetBrains.Annotations;
 
 using SydeVia.Wattle3.CodeGeneration.Common;
-using SydeVia.Wattle3.CodeGeneration.Generators.Schem;
+using SydeVia.Wattle3.CodeGeneration.Generators.Schema;
 
 // ReSharper disable CommentTypo
 

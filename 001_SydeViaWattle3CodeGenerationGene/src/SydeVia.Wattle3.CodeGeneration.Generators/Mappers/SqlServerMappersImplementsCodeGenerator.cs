@@ -4,7 +4,7 @@ using System.Data;
 using System.Linq;
 using System.Text;
 using SydeVia.Wattle3.CodeGeneration.Common;
-using SydeVia.Wattle3.CodeGeneration.Generators.Schem;
+using SydeVia.Wattle3.CodeGeneration.Generators.Schema;
 
 namespace SydeVia.Wattle3.CodeGeneration.Generators.Mappers
 {

@@ -3,7 +3,7 @@ using System.Xml.Linq;
 using SydeVia.Wattle3.CodeGeneration.Common;
 using SydeVia.Wattle3.Primitives;
 
-namespace SydeVia.Wattle3.CodeGeneration.Generators.Schem
+namespace SydeVia.Wattle3.CodeGeneration.Generators.Schema
 {
 	/// <summary>
 	/// Класс поля схемы.

@@ -1,7 +1,7 @@
 using System;
 using SydeVia.Wattle3.CodeGeneration.Common;
 
-namespace SydeVia.Wattle3.CodeGeneration.Generators.Schem
+namespace SydeVia.Wattle3.CodeGeneration.Generators.Schema
 {
     /// <summary>
     /// Описание маппера во вложенном типе набора мапперов (см. <see cref="SchemaMappersAttribute"/>).

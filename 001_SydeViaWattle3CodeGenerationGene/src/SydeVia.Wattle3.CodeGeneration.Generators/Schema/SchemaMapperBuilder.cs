@@ -7,7 +7,7 @@ using NpgsqlTypes;
 using SydeVia.Wattle3.CodeGeneration.Common;
 using SydeVia.Wattle3.Primitives;
 
-namespace SydeVia.Wattle3.CodeGeneration.Generators.Schem
+namespace SydeVia.Wattle3.CodeGeneration.Generators.Schema
 {
     /// <summary>
     /// Построитель схемы маппера и имён объектов базы данных.

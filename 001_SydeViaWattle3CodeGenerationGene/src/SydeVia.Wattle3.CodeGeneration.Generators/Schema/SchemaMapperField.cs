@@ -6,7 +6,7 @@ using SydeVia.Wattle3.Primitives;
 using NpgsqlTypes;
 using System.Globalization;
 
-namespace SydeVia.Wattle3.CodeGeneration.Generators.Schem
+namespace SydeVia.Wattle3.CodeGeneration.Generators.Schema
 {
 	public sealed class SchemaMapperField : ICloneable
 	{

@@ -3,7 +3,7 @@ using SydeVia.Wattle3.Primitives;
 using System.Xml.Linq;
 using NpgsqlTypes;
 
-namespace SydeVia.Wattle3.CodeGeneration.Generators.Schem
+namespace SydeVia.Wattle3.CodeGeneration.Generators.Schema
 {
 	/// <summary>
 	/// Выделенная таблица за маппером PosgreSql.

@@ -3,7 +3,7 @@ using SydeVia.Wattle3.Primitives;
 using SydeVia.Wattle3.CodeGeneration.Common;
 using System.Xml.Linq;
 
-namespace SydeVia.Wattle3.CodeGeneration.Generators.Schem
+namespace SydeVia.Wattle3.CodeGeneration.Generators.Schema
 {
 	/// <summary>
 	/// Таблица за маппером PosgreSql.

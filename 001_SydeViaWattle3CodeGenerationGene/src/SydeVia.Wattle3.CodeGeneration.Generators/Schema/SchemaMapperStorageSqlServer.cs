@@ -2,7 +2,7 @@ using System;
 using SydeVia.Wattle3.Primitives;
 using System.Xml.Linq;
 
-namespace SydeVia.Wattle3.CodeGeneration.Generators.Schem
+namespace SydeVia.Wattle3.CodeGeneration.Generators.Schema
 {
 	/// <summary>
 	/// Таблица за маппером MsSql.

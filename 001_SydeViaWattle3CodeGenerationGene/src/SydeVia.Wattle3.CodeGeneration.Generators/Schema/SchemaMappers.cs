@@ -5,7 +5,7 @@ using System.Xml.Linq;
 using SydeVia.Wattle3.Primitives;
 using SydeVia.Wattle3.CodeGeneration.Common;
 
-namespace SydeVia.Wattle3.CodeGeneration.Generators.Schem
+namespace SydeVia.Wattle3.CodeGeneration.Generators.Schema
 {
 	/// <summary>
 	/// Мапперы.

@@ -3,7 +3,7 @@ using SydeVia.Wattle3.Primitives;
 using System.Xml.Linq;
 using System.Globalization;
 
-namespace SydeVia.Wattle3.CodeGeneration.Generators.Schem
+namespace SydeVia.Wattle3.CodeGeneration.Generators.Schema
 {
 	/// <summary>
 	/// Кодогенерация мапперов.

@@ -1,6 +1,6 @@
 using System;
 
-namespace SydeVia.Wattle3.CodeGeneration.Generators.Schem
+namespace SydeVia.Wattle3.CodeGeneration.Generators.Schema
 {
     /// <summary>
     /// Элементы XML модели мапперов.
