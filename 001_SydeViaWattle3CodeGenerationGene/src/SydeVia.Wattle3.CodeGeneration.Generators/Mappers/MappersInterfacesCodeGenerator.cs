@@ -734,7 +734,7 @@ namespace SydeVia.Wattle3.CodeGeneration.Generators.Mappers
 
             foreach (var schemaMapperAlternateKeyData in alternateKeys)
             {
-                var typedParams = new List<(string typeName, string name, string descraption)>();
+                var typedParams = new List<(string typeName, string name, string description)>();
                 foreach (var mapperField in schemaMapperAlternateKeyData.Value.Item2)
                 {
                     typedParams.Add(
@@ -763,7 +763,7 @@ namespace SydeVia.Wattle3.CodeGeneration.Generators.Mappers
 
             foreach (var schemaMapperAlternateKeyData in alternateKeys)
             {
-                var typedParams = new List<(string typeName, string name, string descraption)>();
+                var typedParams = new List<(string typeName, string name, string description)>();
                 foreach (var mapperField in schemaMapperAlternateKeyData.Value.Item2)
                 {
                     typedParams.Add(
@@ -861,7 +861,7 @@ namespace SydeVia.Wattle3.CodeGeneration.Generators.Mappers
 
             foreach (var schemaMapperAlternateKeyData in alternateKeys)
             {
-                var typedParams = new List<(string typeName, string name, string descraption)>();
+                var typedParams = new List<(string typeName, string name, string description)>();
                 foreach (var mapperField in schemaMapperAlternateKeyData.Value.Item2)
                 {
                     typedParams.Add(
@@ -887,7 +887,7 @@ namespace SydeVia.Wattle3.CodeGeneration.Generators.Mappers
 
             foreach (var schemaMapperAlternateKeyData in alternateKeys)
             {
-                var typedParams = new List<(string typeName, string name, string descraption)>();
+                var typedParams = new List<(string typeName, string name, string description)>();
                 foreach (var mapperField in schemaMapperAlternateKeyData.Value.Item2)
                 {
                     typedParams.Add(
@@ -1038,13 +1038,13 @@ namespace SydeVia.Wattle3.CodeGeneration.Generators.Mappers
             WriteGetEnumerator(schemaMapper,
                 "GetEnumerator",
                 "Получить итератор всех записей выбранных с учётом фильтра.",
-                new (string typeName, string name, string description, string defualtValue)[]
+                new (string typeName, string name, string description, string defaultValue)[]
                 {
                     ("IMapperSelectFilter", "selectFilter", "Фильтр выбора записий. Если указан <see langword=\"null\" /> то выбираются все записи.", "null"),
                 });
             foreach (var schemaMapperCollectionData in collections)
             {
-                var typedParams = new List<(string typeName, string name, string descraption, string defualtValue)>();
+                var typedParams = new List<(string typeName, string name, string description, string defaultValue)>();
                 foreach (var mapperField in schemaMapperCollectionData.Value.Item2)
                 {
                     typedParams.Add(
@@ -1052,7 +1052,7 @@ namespace SydeVia.Wattle3.CodeGeneration.Generators.Mappers
                             typeName: CodeGeneratorHelpers.GetTypeName(mapperField.Item2.Type),
                             name: "arg" + CodeGeneratorHelpers.AsPublicFieldName(mapperField.Item2.Name),
                             description: mapperField.Item2.Description,
-                            defualtValue: null
+                            defaultValue: null
                             ));
                 }
 
@@ -1064,13 +1064,13 @@ namespace SydeVia.Wattle3.CodeGeneration.Generators.Mappers
             WriteGetEnumeratorAsync(schemaMapper,
                 "GetEnumeratorAsync",
                 "Получить итератор всех записей выбранных с учётом фильтра.",
-                new (string typeName, string name, string description, string defualtValue)[]
+                new (string typeName, string name, string description, string defaultValue)[]
                 {
                     ("IMapperSelectFilter", "selectFilter", "Фильтр выбора записий. Если указан <see langword=\"null\" /> то выбираются все записи.", "null"),
                 });
             foreach (var schemaMapperCollectionData in collections)
             {
-                var typedParams = new List<(string typeName, string name, string descraption, string defualtValue)>();
+                var typedParams = new List<(string typeName, string name, string description, string defaultValue)>();
                 foreach (var mapperField in schemaMapperCollectionData.Value.Item2)
                 {
                     typedParams.Add(
@@ -1078,7 +1078,7 @@ namespace SydeVia.Wattle3.CodeGeneration.Generators.Mappers
                             typeName: CodeGeneratorHelpers.GetTypeName(mapperField.Item2.Type),
                             name: "arg" + CodeGeneratorHelpers.AsPublicFieldName(mapperField.Item2.Name),
                             description: mapperField.Item2.Description,
-                            defualtValue: null
+                            defaultValue: null
                             ));
                 }
 
@@ -1167,7 +1167,7 @@ namespace SydeVia.Wattle3.CodeGeneration.Generators.Mappers
 
             foreach (var schemaMapperCollectionData in collections)
             {
-                var typedParams = new List<(string typeName, string name, string descraption)>();
+                var typedParams = new List<(string typeName, string name, string description)>();
                 foreach (var mapperField in schemaMapperCollectionData.Value.Item2)
                 {
                     typedParams.Add(
@@ -1208,7 +1208,7 @@ namespace SydeVia.Wattle3.CodeGeneration.Generators.Mappers
 
             foreach (var schemaMapperCollectionData in collections)
             {
-                var typedParams = new List<(string typeName, string name, string descraption)>();
+                var typedParams = new List<(string typeName, string name, string description)>();
                 foreach (var mapperField in schemaMapperCollectionData.Value.Item2)
                 {
                     typedParams.Add(
@@ -1360,7 +1360,7 @@ namespace SydeVia.Wattle3.CodeGeneration.Generators.Mappers
         /// <param name="methodName">Имя метода.</param>
         /// <param name="methodDescription">Описание метода.</param>
         /// <param name="methodParameters">Параметры метода.</param>
-        private void WriteGetEnumeratorAsync(SchemaMapper schemaMapper, string methodName, string methodDescription, (string typeName, string name, string description, string defualtValue)[] methodParameters)
+        private void WriteGetEnumeratorAsync(SchemaMapper schemaMapper, string methodName, string methodDescription, (string typeName, string name, string description, string defaultValue)[] methodParameters)
         {
             m_text.AppendLine($"        /// <summary>");
             m_text.AppendLine($"        /// " + methodDescription);
@@ -1389,9 +1389,9 @@ namespace SydeVia.Wattle3.CodeGeneration.Generators.Mappers
             string parameterText = "";
             foreach (var methodParameter in methodParameters)
             {
-                if (methodParameter.defualtValue != null)
+                if (methodParameter.defaultValue != null)
                 {
-                    parameterText += ", " + methodParameter.typeName + " " + methodParameter.name + " = " + methodParameter.defualtValue;
+                    parameterText += ", " + methodParameter.typeName + " " + methodParameter.name + " = " + methodParameter.defaultValue;
                 }
                 else
                 {
@@ -1409,7 +1409,7 @@ namespace SydeVia.Wattle3.CodeGeneration.Generators.Mappers
         /// <param name="methodName">Имя метода.</param>
         /// <param name="methodDescription">Описание метода.</param>
         /// <param name="methodParameters">Параметры метода.</param>
-        private void WriteGetEnumerator(SchemaMapper schemaMapper, string methodName, string methodDescription, (string typeName, string name, string description, string defualtValue)[] methodParameters)
+        private void WriteGetEnumerator(SchemaMapper schemaMapper, string methodName, string methodDescription, (string typeName, string name, string description, string defaultValue)[] methodParameters)
         {
             m_text.AppendLine($"        /// <summary>");
             m_text.AppendLine($"        /// " + methodDescription);
@@ -1437,9 +1437,9 @@ namespace SydeVia.Wattle3.CodeGeneration.Generators.Mappers
             string parameterText = "";
             foreach (var methodParameter in methodParameters)
             {
-                if (methodParameter.defualtValue != null)
+                if (methodParameter.defaultValue != null)
                 {
-                    parameterText += ", " + methodParameter.typeName + " " + methodParameter.name + " = " + methodParameter.defualtValue;
+                    parameterText += ", " + methodParameter.typeName + " " + methodParameter.name + " = " + methodParameter.defaultValue;
                 }
                 else
                 {

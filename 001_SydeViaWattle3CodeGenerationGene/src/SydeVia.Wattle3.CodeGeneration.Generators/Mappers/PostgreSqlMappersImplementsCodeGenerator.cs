@@ -548,13 +548,13 @@ namespace SydeVia.Wattle3.CodeGeneration.Generators.Mappers
         /// Получить текстовое представление значения.
         /// </summary>
         /// <param name="varNameDto">Наименование переменной DTO.</param>
-        /// <param name="filedName">Имя поля.</param>
-        /// <param name="filedValueAccess">Вложенное поле.</param>
+        /// <param name="fieldName">Имя поля.</param>
+        /// <param name="fieldValueAccess">Вложенное поле.</param>
         /// <returns>Возвращает текстовое представление значения.</returns>
-        private static string GetDtoValueText(string varNameDto, string filedName, string filedValueAccess = null)
+        private static string GetDtoValueText(string varNameDto, string fieldName, string fieldValueAccess = null)
         {
-            filedValueAccess = filedValueAccess != null ? ("." + filedValueAccess) : "";
-            return varNameDto + "." + CodeGeneratorHelpers.GetPublicFieldName(filedName) + filedValueAccess;
+            fieldValueAccess = fieldValueAccess != null ? ("." + fieldValueAccess) : "";
+            return varNameDto + "." + CodeGeneratorHelpers.GetPublicFieldName(fieldName) + fieldValueAccess;
         }
 
         /// <summary>

@@ -314,10 +314,10 @@ namespace SydeVia.Wattle3.CodeGeneration.Generators.Mappers
 
         #region Private
 
-        private string GetDtoValueText(string varNameDto, string filedName, string filedValueAccess = null)
+        private string GetDtoValueText(string varNameDto, string fieldName, string fieldValueAccess = null)
         {
-            filedValueAccess = filedValueAccess != null ? "." + filedValueAccess : "";
-            var result = varNameDto + "." + CodeGeneratorHelpers.GetPublicFieldName(filedName) + filedValueAccess;
+            fieldValueAccess = fieldValueAccess != null ? "." + fieldValueAccess : "";
+            var result = varNameDto + "." + CodeGeneratorHelpers.GetPublicFieldName(fieldName) + fieldValueAccess;
             return result;
         }
 
@@ -354,9 +354,9 @@ namespace SydeVia.Wattle3.CodeGeneration.Generators.Mappers
                     var fieldStorage = (SchemaMapperFieldStorageSqlServer) methodParameter.field.Storage;
 
                     // Текст условия.
-                    var filedDbColumnName = SchemaMapperBuilder.BuildDbColumnName(methodParameter.field.Name, fieldStorage.Name);
-                    var placeholder = CodeGeneratorHelpers.GetDbColumnName(filedDbColumnName);
-                    var parameterName = "@" + CodeGeneratorHelpers.AsPublicFieldName(filedDbColumnName);
+                    var fieldDbColumnName = SchemaMapperBuilder.BuildDbColumnName(methodParameter.field.Name, fieldStorage.Name);
+                    var placeholder = CodeGeneratorHelpers.GetDbColumnName(fieldDbColumnName);
+                    var parameterName = "@" + CodeGeneratorHelpers.AsPublicFieldName(fieldDbColumnName);
                     if (fieldStorage.IsNull)
                     {
                         sqlText.Append(
@@ -523,8 +523,8 @@ namespace SydeVia.Wattle3.CodeGeneration.Generators.Mappers
                 foreach (var field in schemaMapper.Fields)
                 {
                     var fieldStorage = (SchemaMapperFieldStorageSqlServer) field.Storage;
-                    var filedDbColumnName = SchemaMapperBuilder.BuildDbColumnName(field.Name, fieldStorage.Name);
-                    var placeholder = CodeGeneratorHelpers.GetDbColumnName(filedDbColumnName);
+                    var fieldDbColumnName = SchemaMapperBuilder.BuildDbColumnName(field.Name, fieldStorage.Name);
+                    var placeholder = CodeGeneratorHelpers.GetDbColumnName(fieldDbColumnName);
                     sqlText.AppendLine(",");
                     sqlText.Append(placeholder);
                 }
@@ -562,8 +562,8 @@ namespace SydeVia.Wattle3.CodeGeneration.Generators.Mappers
                 foreach (var field in schemaMapper.Fields)
                 {
                     var fieldStorage = (SchemaMapperFieldStorageSqlServer) field.Storage;
-                    var filedDbColumnName = SchemaMapperBuilder.BuildDbColumnName(field.Name, fieldStorage.Name);
-                    codeText.Line("var index" + CodeGeneratorHelpers.AsPublicFieldName(field.Name) + " = reader.GetOrdinal(\"" + filedDbColumnName + "\");");
+                    var fieldDbColumnName = SchemaMapperBuilder.BuildDbColumnName(field.Name, fieldStorage.Name);
+                    codeText.Line("var index" + CodeGeneratorHelpers.AsPublicFieldName(field.Name) + " = reader.GetOrdinal(\"" + fieldDbColumnName + "\");");
                 }
                 
                 codeText.Line()
@@ -731,8 +731,8 @@ namespace SydeVia.Wattle3.CodeGeneration.Generators.Mappers
                 foreach (var field in schemaMapper.Fields)
                 {
                     var fieldStorage = (SchemaMapperFieldStorageSqlServer) field.Storage;
-                    var filedDbColumnName = SchemaMapperBuilder.BuildDbColumnName(field.Name, fieldStorage.Name);
-                    var placeholder = CodeGeneratorHelpers.GetDbColumnName(filedDbColumnName);
+                    var fieldDbColumnName = SchemaMapperBuilder.BuildDbColumnName(field.Name, fieldStorage.Name);
+                    var placeholder = CodeGeneratorHelpers.GetDbColumnName(fieldDbColumnName);
                     sqlText.AppendLine(",");
                     sqlText.Append(placeholder);
                 }
@@ -788,8 +788,8 @@ namespace SydeVia.Wattle3.CodeGeneration.Generators.Mappers
                     foreach (var field in schemaMapper.Fields)
                     {
                         var fieldStorage = (SchemaMapperFieldStorageSqlServer) field.Storage;
-                        var filedDbColumnName = SchemaMapperBuilder.BuildDbColumnName(field.Name, fieldStorage.Name);
-                        codeText.Line("index" + CodeGeneratorHelpers.AsPublicFieldName(field.Name) + " = reader.GetOrdinal(\"" + filedDbColumnName + "\");");
+                        var fieldDbColumnName = SchemaMapperBuilder.BuildDbColumnName(field.Name, fieldStorage.Name);
+                        codeText.Line("index" + CodeGeneratorHelpers.AsPublicFieldName(field.Name) + " = reader.GetOrdinal(\"" + fieldDbColumnName + "\");");
                     }
                 codeText.EndCriticalSectionAsync(() =>
                 {
