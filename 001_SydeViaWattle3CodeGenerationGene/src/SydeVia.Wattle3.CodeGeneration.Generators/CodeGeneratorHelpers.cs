@@ -234,8 +234,7 @@ namespace SydeVia.Wattle3.CodeGeneration.Generators
         /// <returns>Литерал.</returns>
         public static string AsLiteral(this NpgsqlDbType type)
         {
-            string literal = "NpgsqlDbType." + CodeGeneratorHelpers.EnumToString(type);
-            return literal;
+            return "NpgsqlDbType." + CodeGeneratorHelpers.EnumToString(type);
         }
 
         /// <summary>

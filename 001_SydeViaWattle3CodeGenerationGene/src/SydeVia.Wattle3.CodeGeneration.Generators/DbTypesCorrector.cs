@@ -62,13 +62,13 @@ namespace SydeVia.Wattle3.CodeGeneration.Generators
         [MethodImpl(MethodImplOptions.AggressiveInlining)]
         public static DateTimeOffset? DateTimeOffset(DateTimeOffset? value)
         {
-            return value.HasValue ? (DateTimeOffset?)DateTimeOffset(value.Value) : null;
+            return value.HasValue ? DateTimeOffset(value.Value) : null;
         }
 
         [MethodImpl(MethodImplOptions.AggressiveInlining)]
         public static DateTime? DateTime(DateTime? value)
         {
-            return value.HasValue ? (DateTime?)DateTime(value.Value) : null;
+            return value.HasValue ? DateTime(value.Value) : null;
         }
     }
 }

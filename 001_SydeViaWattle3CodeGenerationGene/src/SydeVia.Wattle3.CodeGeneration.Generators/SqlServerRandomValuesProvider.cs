@@ -130,17 +130,17 @@ namespace SydeVia.Wattle3.CodeGeneration.Generators
 
             if (typeof(UInt64) == type)
             {
-                return (UInt64)((UInt32)Random.Value.Next() | ((UInt64)Random.Value.Next() << 32));
+                return (UInt32)Random.Value.Next() | ((UInt64)Random.Value.Next() << 32);
             }
             else if (typeof(UInt64?) == type)
             {
                 if (isNull)
                 {
-                    return Random.Value.Next() % 2 != 1 ? (UInt64)((UInt32)Random.Value.Next() | ((UInt64)Random.Value.Next() << 32)) : (UInt64?)null;
+                    return Random.Value.Next() % 2 != 1 ? (UInt32)Random.Value.Next() | ((UInt64)Random.Value.Next() << 32) : (UInt64?)null;
                 }
                 else
                 {
-                    return (UInt64)((UInt32)Random.Value.Next() | ((UInt64)Random.Value.Next() << 32));
+                    return (UInt32)Random.Value.Next() | ((UInt64)Random.Value.Next() << 32);
                 }
             }
 
@@ -383,7 +383,7 @@ namespace SydeVia.Wattle3.CodeGeneration.Generators
             {
                 if (isNull)
                 {
-                    return Random.Value.Next() % 2 != 1 ? (Guid?)Guid.NewGuid() : (Guid?)null;
+                    return Random.Value.Next() % 2 != 1 ? Guid.NewGuid() : (Guid?)null;
                 }
                 else
                 {

@@ -317,8 +317,7 @@ namespace SydeVia.Wattle3.CodeGeneration.Generators.Mappers
         private string GetDtoValueText(string varNameDto, string fieldName, string fieldValueAccess = null)
         {
             fieldValueAccess = fieldValueAccess != null ? "." + fieldValueAccess : "";
-            var result = varNameDto + "." + CodeGeneratorHelpers.GetPublicFieldName(fieldName) + fieldValueAccess;
-            return result;
+            return varNameDto + "." + CodeGeneratorHelpers.GetPublicFieldName(fieldName) + fieldValueAccess;
         }
 
         private static void WriteGetQuery(
