@@ -111,9 +111,9 @@ namespace SydeVia.Wattle3.CodeGeneration.Generators.Mappers
 
             using (var stringReader = new StringReader(text))
             {
-                while (stringReader.ReadLine() is string text2)
+                while (stringReader.ReadLine() is string line)
                 {
-                    m_text.AppendLine(GetCodeLineIdent() + text2);
+                    m_text.AppendLine(GetCodeLineIdent() + line);
                 }
             }
 
@@ -177,15 +177,15 @@ namespace SydeVia.Wattle3.CodeGeneration.Generators.Mappers
             Line("/// <summary>");
             using (var stringReader = new StringReader(text))
             {
-                while (stringReader.ReadLine() is string text2)
+                while (stringReader.ReadLine() is string line)
                 {
-                    if (text2.TrimStart().StartsWith("///"))
+                    if (line.TrimStart().StartsWith("///"))
                     {
-                        Line(text2.TrimStart(), true);
+                        Line(line.TrimStart(), true);
                     }
                     else
                     {
-                        Line("/// " + text2, true);
+                        Line("/// " + line, true);
                     }
                 }
             }

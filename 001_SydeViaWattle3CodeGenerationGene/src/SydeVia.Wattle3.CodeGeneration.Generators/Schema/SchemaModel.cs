@@ -84,11 +84,11 @@ namespace SydeVia.Wattle3.CodeGeneration.Generators.Schema
             }
             var xmlMappersElement = new XElement(XmlElementsSchemaModel.Nodes.Mappers);
             xmlModelElement.Add(xmlMappersElement);
-            foreach (SchemaMappers schemaMappers1 in Mappers)
+            foreach (SchemaMappers schemaMappers in Mappers)
             {
                 var xmlMapperElement = new XElement(XmlElementsSchemaModel.Nodes.Mappers);
                 xmlMappersElement.Add(xmlMapperElement);
-                schemaMappers1.ToXml(xmlMapperElement);
+                schemaMappers.ToXml(xmlMapperElement);
             }
 
             var stringBuilder = new StringBuilder();
