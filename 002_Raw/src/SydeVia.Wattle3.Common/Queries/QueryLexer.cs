@@ -594,8 +594,8 @@ namespace SydeVia.Wattle3.Common.Queries
 								return true;
 							}
 
-							var sb2 = new StringBuilder();
-							sb2.Append(m_symbol);
+							var unicodeHex = new StringBuilder();
+							unicodeHex.Append(m_symbol);
 							Move();
 
 							while (!IsEndLine())
@@ -606,7 +606,7 @@ namespace SydeVia.Wattle3.Common.Queries
 									break;
 								}
 
-								sb2.Append(m_symbol);
+								unicodeHex.Append(m_symbol);
 								Move();
 							}
 
@@ -617,7 +617,7 @@ namespace SydeVia.Wattle3.Common.Queries
 							}
 
 							if (!Int32.TryParse(
-								sb2.ToString(),
+								unicodeHex.ToString(),
 								NumberStyles.HexNumber,
 								CultureInfo.InvariantCulture,
 								out var unicodeValue) || !Rune.IsValid(unicodeValue))
